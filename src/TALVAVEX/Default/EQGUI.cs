@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace TALVAVEX.Default{
+    /// <summary>
+    /// Lazily loaded horse skins, keyed by coat name.
+    /// </summary>
+    public static class EQGUI {
+		static Dictionary<string, Texture2D> _HorseTextures;
+
+		public static Dictionary<string, Texture2D> HorseTextures {
+			get {
+				// Loaded on first access only; a texture missing from Resources is stored as null.
+				if(_HorseTextures == null) {
+					_HorseTextures = new Dictionary<string, Texture2D>();
+					_HorseTextures.Add("brown", Resources.Load("Graphics/Horse/pferdbraundunkel") as Texture2D);
+					_HorseTextures.Add("lightbrown", Resources.Load("Graphics/Horse/pferdbraunmittel") as Texture2D);
+					_HorseTextures.Add("black", Resources.Load("Graphics/Horse/pferdgrau") as Texture2D);
+					_HorseTextures.Add("mask", Resources.Load("Graphics/Horse/pferdblonde") as Texture2D);
+				}
+				return _HorseTextures;
+			}
+		}
+
+		/// <summary>
+		/// Builds a new Random on every call, so calls made close together can return the same
+		/// skin.
+		/// </summary>
+		public static Texture2D GetRandomHorseTexture() {
+			var r = new System.Random();
+			var list = HorseTextures.Values.ToList();
+			var max = list.Count;
+
+			return list[r.Next(max)];
+		}
+	}
+}

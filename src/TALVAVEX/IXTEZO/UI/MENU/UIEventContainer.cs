@@ -1,0 +1,15 @@
+using TALVAVEX.IXTEZO.UI;
+using Cymevik.Utility;
+using UnityEngine;
+using UnityEngine.UI;
+using TALVAVEX.Default;
+
+namespace TALVAVEX.IXTEZO.UI.MENU {
+	/// <summary>
+	/// Menu entry holding one replay event.
+	/// </summary>
+	public class UIEventContainer: MonoBehaviour {
+		public Text caption;
+		public ReplayEvent replayEvent;
+	}
+}
