@@ -196,7 +196,7 @@ namespace TALVAVEX.Connection
             ConnectionManager.horseRaceConnection = this;
             random = new System.Random();
             tabletProviderList = new List<string>();
-            tabletProviderList.Add("192.168.173.1");
+            tabletProviderList.Add(System.Environment.GetEnvironmentVariable("FEED_PROVIDER") ?? "192.168.173.1");
 
             if (DataManager.manager != null && DataManager.manager != GetComponent<DataManager>())
             {

@@ -511,7 +511,7 @@ namespace TALVAVEX.Playback
 
                     uint intTime = BitConverter.ToUInt32(data.Skip(21 + sectionNameLenght).Take(4).ToArray(), 0);
                     uint secTime = BitConverter.ToUInt32(data.Skip(25 + sectionNameLenght).Take(4).ToArray(), 0);
-                    byte rank = data.Skip(26 + sectionNameLenght).ToArray()[0];
+                    byte rank = data.Skip(37 + sectionNameLenght).ToArray()[0];
 
                     uint avgSpeed = BitConverter.ToUInt32(data.Skip(29 + sectionNameLenght).Take(4).ToArray(), 0);
                     uint topSpeed = BitConverter.ToUInt32(data.Skip(33 + sectionNameLenght).Take(4).ToArray(), 0);

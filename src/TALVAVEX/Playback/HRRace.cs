@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using EQ;
 using System.Linq;
 
 namespace TALVAVEX.Playback {
@@ -122,7 +121,7 @@ namespace TALVAVEX.Playback {
             try {
                 foreach (HRHorse horse in horses) {
                     if (horse.info.state.Contains("DNS")) continue;
-                    if (horse.state != HRHorse.HorseState.RUNNING) dimis.Add(horse); else running.Add(horse);
+                    if (horse.state != HRHorse.HorseState.ACK) dimis.Add(horse); else running.Add(horse);
                 }
 
                 // If any horse is DNT, ranks at the given time are not used and running horses
@@ -259,7 +258,7 @@ namespace TALVAVEX.Playback {
                     {
                         if (horse.GetInterIndex(new TimeSpan((long)(ticks))) < posIndex)
                         {
-                            if (horse.state == HRHorse.HorseState.RUNNING)
+                            if (horse.state == HRHorse.HorseState.ACK)
                             {
                                 DNF.Add(horse);
                             }
@@ -270,7 +269,7 @@ namespace TALVAVEX.Playback {
                         }
                         else
                         {
-                            if (horse.state == HRHorse.HorseState.RUNNING)
+                            if (horse.state == HRHorse.HorseState.ACK)
                             {
                                 RAN.Add(horse);
                             }

@@ -3,10 +3,27 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using EQ;
 
 
 namespace TALVAVEX.Playback {
+    /// <summary>
+    /// Package letter of a feed message; HRParser casts the letter straight to this enum.
+    /// </summary>
+    public enum PackageType {
+        MasterData = 'M',
+        PermanentData = 'P',
+        TriggeredData = 'T',
+        HeartBeat = 'H',
+        System = 'S'
+    }
+
+    public enum DataType {
+        Unknown,
+        Event, Venue, Race, Horse, Jockey, Trainer, Owner, Segment, RailSegment,
+        RaceState, LiveData,
+        IntTime, Distance, Information, FinalData, FinalRanking
+    }
+
     public class ParserData {
 
         public PackageType package;

@@ -290,7 +290,7 @@ namespace TALVAVEX.Playback {
             public int intermediateIndex;
             public float togo;
             public List<HRHorse> dismissedHorses;
-            public HRState raceState;
+            public RaceState raceState;
         }
 
         public static void RankingFunction() {
@@ -346,7 +346,7 @@ namespace TALVAVEX.Playback {
             // of sight.
             if (pdc > 0 && state != "DNS" && horse.positionData[horse.positionData.Count - 1].data.state.ToUpper().Contains("DNS") == false
             && horse.positionData[0].data.state.ToUpper().Contains("DNS") == false
-            && state.Contains("DNS") == false && horse.state == HRHorse.State.normal) {  
+            && state.Contains("DNS") == false && horse.state == HRHorse.HorseState.ACK) {  
                 Vector3 position = horse.GetPosition(stamp);
                 // Heading is estimated from the displacement over the past DELTA_INTERVAL (1 s).
                 Vector3 forward = (position - horse.GetPosition(stamp - DELTA_INTERVAL));

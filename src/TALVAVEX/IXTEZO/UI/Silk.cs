@@ -32,10 +32,10 @@ namespace TALVAVEX.IXTEZO.UI
             // trails.
             if (PlaybackController.INSTANCE.perCamera.GetComponent<Camera>().enabled) //FOKUS
             {
-                if (PlaybackController.GetCameraMode() == CameraSystem.MovingCamera.PositionMode.Target ||
+                if (PlaybackController.GetCameraMode() == CameraSystem.MovingCamera.PositionMode.FollowPosition ||
                     PlaybackController.GetCameraMode() == CameraSystem.MovingCamera.PositionMode.CloseFollowPosition)
                 {
-                    // Target and close-follow modes retarget the camera and toggle only the
+                    // Follow and close-follow modes retarget the camera and toggle only the
                     // marker: on, or everything off.
                     PlaybackController.INSTANCE.perCamera.CustomTarget = horse.transform;
                     if (horse._showSilk)

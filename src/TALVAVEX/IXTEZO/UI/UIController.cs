@@ -327,7 +327,7 @@ using UnityEngine.SceneManagement;
                     this.starterList.AddHorse(NSWGUI.silks[horseSortByDraw[index].info.drawNumber - 1], NSWGUI.Desaturate(horseSortByDraw[index].info.raceColor), horseSortByDraw[index].info.name, string.Empty + horseSortByDraw[index].info.lane, horseSortByDraw[index].jockeyName, horseSortByDraw[index].trainerName);
                     this.silkList.AddSilk(horseSortByDraw[index].info.drawNumber - 1, NSWGUI.Desaturate(horseSortByDraw[index].info.raceColor), horseSortByDraw[index]);
                     // Only horses that are running get a bubble.
-                    if (list.Contains(horseSortByDraw[index]) && horseSortByDraw[index].state == HRHorse.HorseState.Running)
+                    if (list.Contains(horseSortByDraw[index]) && horseSortByDraw[index].state == HRHorse.HorseState.ACK)
                         this.bubbleManager.AddBubble(horseSortByDraw[index]);
                 }
                 // This strips prefixes once the rows are built. It also removes a "DNF - " prefix
@@ -483,7 +483,7 @@ using UnityEngine.SceneManagement;
                         // A failure for one horse is logged, and the remaining rows still update.
                         try
                         {
-                            if (PlaybackController.currentStats.horsesByRank[index].state == HRHorse.HorseState.Running)
+                            if (PlaybackController.currentStats.horsesByRank[index].state == HRHorse.HorseState.ACK)
                             {
                                 // Rank shows the position only when the race was tracked.
                                 // Untracked running horses get -2 and non-running horses get -1.
