@@ -18,7 +18,7 @@ public class ReplayTests
         Application.persistentDataPath = dir;
     }
 
-    public static ConnectionManager DataManagerObject()
+    internal static ConnectionManager DataManagerObject()
     {
         var go = new GameObject("DataManager");
         var data = go.AddComponent<DataManager>();
@@ -29,7 +29,7 @@ public class ReplayTests
         return connection;
     }
 
-    public static void StepUntil(Func<bool> done, int seconds = 20)
+    internal static void StepUntil(Func<bool> done, int seconds = 20)
     {
         var end = DateTime.Now.AddSeconds(seconds);
         while (!done())
