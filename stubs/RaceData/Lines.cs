@@ -54,9 +54,13 @@ namespace RaceData
 		{
 			var race = new List<object> { r.Id, r.O.Number, r.Name, Clock(r.Scheduled), (double)r.O.Distance, r.Track.Length, Track.Width, r.Runners.Count };
 			race.AddRange(r.Runners.Select(h => (object)h.Id));
+			// The meeting lists races 1 to this one (ids differ by race number), so the app counts
+			// this race's place in the list as its number.
+			var meeting = new List<object> { r.EventId, r.EventName, r.O.Date.ToString("yyyy-MM-dd", Inv), r.VenueId, r.O.Number };
+			meeting.AddRange(Enumerable.Range(1, r.O.Number).Select(k => (object)(r.Id - (uint)(r.O.Number - k))));
 			var l = new List<string>
 			{
-				Line('M', t, "E", r.EventId, r.EventName, r.O.Date.ToString("yyyy-MM-dd", Inv), r.VenueId, 1, r.Id),
+				Line('M', t, "E", meeting.ToArray()),
 				Line('M', t, "V", r.VenueId, r.Venue),
 				Line('M', t, "R", race.ToArray())
 			};
