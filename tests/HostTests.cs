@@ -14,6 +14,8 @@ public class HostTests
     public HostTests()
     {
         Player.Reset();
+        // The menu's feed connection asks this machine, not the fixed provider address.
+        Environment.SetEnvironmentVariable("FEED_PROVIDER", "127.0.0.2");
         Application.persistentDataPath = dir;
         UIMainMenu.DISPLAY_PUNTER_LOGO = false;
         UIReplayManager.preserveState = false;

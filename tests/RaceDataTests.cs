@@ -123,7 +123,8 @@ public class RaceDataTests
     public void LiveFeedReachesTheCurrentRace()
     {
         Environment.SetEnvironmentVariable("FEED_PROVIDER", "127.0.0.2");
-        using var live = RaceData("live", "--runners", "3", "--distance", "800", "--speed", "4");
+        // A port of its own: a UDP port the app once bound stays bound in this process.
+        using var live = RaceData("live", "--runners", "3", "--distance", "800", "--speed", "4", "--port", "60417");
         try
         {
             WaitFor(live, "sending udp");
@@ -131,7 +132,9 @@ public class RaceDataTests
             var data = go.AddComponent<DataManager>();
             var connection = go.AddComponent<ConnectionManager>();
             connection.HRData = data;
-            go.AddComponent<HorseRaceConnection>().connector = connection;
+            var feed = go.AddComponent<HorseRaceConnection>();
+            feed.connector = connection;
+            feed.port = 60417;
 
             ReplayTests.StepUntil(() => data.currentRace != null && data.currentRace.horses.Count == 3
                 && data.currentRace.horses.All(h => h.positionData.Count > 0 && h.jockey != null), 60);

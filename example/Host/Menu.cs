@@ -153,14 +153,8 @@ namespace Host
             row.prefab = Ui.Text(row.content, "Cell", 0, 0);
             f.prefab = row;
 
-            // FinishList.SetState(int) takes an int argument, which the stand-in's persistent
-            // calls cannot hold: runtime listeners instead.
-            var inter = Ui.Button(f.transform, "Intermediate", -100, -210);
-            inter.onClick.AddListener(() => f.SetState(FinishList.Mode.Intermediate));
-            f.interClick = Ui.Text(inter.transform, "Text", 0, 0, "Intermediate");
-            var section = Ui.Button(f.transform, "Section", 100, -210);
-            section.onClick.AddListener(() => f.SetState(FinishList.Mode.Section));
-            f.sectionClick = Ui.Text(section.transform, "Text", 0, 0, "Section");
+            f.interClick = Ui.Label(f.transform, "Intermediate", -100, -210, "Intermediate", f, "SetState", (int)FinishList.Mode.Intermediate);
+            f.sectionClick = Ui.Label(f.transform, "Section", 100, -210, "Section", f, "SetState", (int)FinishList.Mode.Section);
             Ui.Hide(seg.prefab, row.prefab, row);
             return f;
         }

@@ -124,12 +124,10 @@ namespace Host
 
             ui.camSlider = Ui.Slider(canvas, "Zoom", 450, -200, ui, "ChangeZoomValue", 0.5f);
             ui.targetSlider = Ui.Slider(canvas, "Target", 450, -230, ui, "ChangeTargetValue");
-            // ChangeZoomStep(float) and ChangeTargetStep(int) take number arguments, which the
-            // stand-in's persistent calls cannot hold: runtime listeners instead.
-            Ui.Button(canvas, "Zoom -", 250, -200).onClick.AddListener(() => ui.ChangeZoomStep(-0.1f));
-            Ui.Button(canvas, "Zoom +", 330, -200).onClick.AddListener(() => ui.ChangeZoomStep(0.1f));
-            Ui.Button(canvas, "Target -", 250, -230).onClick.AddListener(() => ui.ChangeTargetStep(-1));
-            Ui.Button(canvas, "Target +", 330, -230).onClick.AddListener(() => ui.ChangeTargetStep(1));
+            Ui.Button(canvas, "Zoom -", 250, -200, ui, "ChangeZoomStep", -0.1f);
+            Ui.Button(canvas, "Zoom +", 330, -200, ui, "ChangeZoomStep", 0.1f);
+            Ui.Button(canvas, "Target -", 250, -230, ui, "ChangeTargetStep", -1);
+            Ui.Button(canvas, "Target +", 330, -230, ui, "ChangeTargetStep", 1);
 
             Ui.Hide(left.notification, right.notification, silk, lowBar, ui.scrollBar);
         }

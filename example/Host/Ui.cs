@@ -28,8 +28,8 @@ namespace Host
             return t;
         }
 
-        // A button calling target.method, with an object argument when given.
-        public static Button Button(Transform parent, string name, float x, float y, Object target = null, string method = null, Object arg = null)
+        // A button calling target.method, with an argument when given.
+        public static Button Button(Transform parent, string name, float x, float y, Object target = null, string method = null, object arg = null)
         {
             var b = Add<Button>(parent, name, x, y);
             if (target != null)
@@ -38,7 +38,7 @@ namespace Host
         }
 
         // A button with a caption (a child Text), which is returned.
-        public static Text Label(Transform parent, string name, float x, float y, string caption, Object target = null, string method = null, Object arg = null)
+        public static Text Label(Transform parent, string name, float x, float y, string caption, Object target = null, string method = null, object arg = null)
         {
             return Text(Button(parent, name, x, y, target, method, arg).transform, "Text", 0, 0, caption);
         }

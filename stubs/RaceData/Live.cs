@@ -1,6 +1,6 @@
 // Stands in for the race data provider's live feed, sending from and listening on 127.0.0.2
 // (the app ignores UDP from 127.0.0.1): binary race state, live data and intermediate packets
-// by UDP to the app's port 60317; a TCP server on 60318 that answers the app's requests and
+// by UDP to the app's port (60317, --port); a TCP server on the next port that answers the app's requests and
 // streams text lines (a heartbeat each second, the results after the finish), STX/ETX framed;
 // the backchannel listener on 39998.
 using System;
@@ -18,7 +18,6 @@ namespace RaceData
 	class Live
 	{
 		static readonly IPAddress Here = IPAddress.Parse("127.0.0.2");
-		static readonly IPEndPoint App = new IPEndPoint(IPAddress.Loopback, 60317);
 		readonly Options o;
 		readonly Race race;
 		readonly List<TcpClient> clients = new List<TcpClient>(), backs = new List<TcpClient>();
@@ -36,7 +35,7 @@ namespace RaceData
 		public int Run()
 		{
 			udp = new UdpClient(new IPEndPoint(Here, 0));
-			var feed = new TcpListener(Here, 60318);
+			var feed = new TcpListener(Here, o.Port + 1);
 			var back = new TcpListener(Here, 39998);
 			feed.Start();
 			back.Start();
@@ -45,9 +44,9 @@ namespace RaceData
 			using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, halt);
 			Start(() => Accept(feed, clients, Serve));
 			Start(() => Accept(back, backs, Drain));
-			Console.WriteLine("listening tcp://127.0.0.2:60318");
+			Console.WriteLine("listening tcp://127.0.0.2:" + (o.Port + 1));
 			Console.WriteLine("listening tcp://127.0.0.2:39998");
-			Console.WriteLine("sending udp 127.0.0.2 -> 127.0.0.1:60317");
+			Console.WriteLine("sending udp 127.0.0.2 -> 127.0.0.1:" + o.Port);
 
 			// State S once a second, stamped now, until the app has asked for the race's horses
 			// (and a second more for its other requests) or --wait seconds have passed.
@@ -93,7 +92,7 @@ namespace RaceData
 			if (bin != null)
 			{
 				byte[] d = Lines.Frame(bin);
-				Try(() => udp.Send(d, d.Length, App));
+				Try(() => udp.Send(d, d.Length, new IPEndPoint(IPAddress.Loopback, o.Port)));
 			}
 			else foreach (string l in Lines.Text(race, it, stamp)) Broadcast(l);
 		}

@@ -18,7 +18,7 @@ namespace RaceData
 		const string Usage =
 			"usage: RaceData record DIR [race options]\n" +
 			"       RaceData archive DIR [--url http://127.0.0.1:8181/]\n" +
-			"       RaceData live [race options] [--speed FACTOR] [--wait SECONDS]\n" +
+			"       RaceData live [race options] [--speed FACTOR] [--wait SECONDS] [--port N]\n" +
 			"race options: --venue NAME (Randwick) --race N (1) --name TEXT --runners N (8)\n" +
 			"              --distance METRES (1200) --seed N (1) --date yyyy-MM-dd --time HH:mm";
 
@@ -62,7 +62,7 @@ namespace RaceData
 		{
 			var o = new Options();
 			string race = "--venue --race --name --runners --distance --seed --date --time";
-			string allowed = cmd == "archive" ? "--url" : cmd == "live" ? race + " --speed --wait" : race;
+			string allowed = cmd == "archive" ? "--url" : cmd == "live" ? race + " --speed --wait --port" : race;
 			for (; i < args.Length; i += 2)
 			{
 				string k = args[i];
@@ -85,6 +85,7 @@ namespace RaceData
 						case "--time": o.Time = DateTime.ParseExact(v, "HH:mm", inv).TimeOfDay; break;
 						case "--speed": o.Speed = double.Parse(v, inv); break;
 						case "--wait": o.Wait = int.Parse(v, inv); break;
+						case "--port": o.Port = int.Parse(v, inv); break;
 					}
 				}
 				catch (FormatException) { throw new ArgumentException("bad value for " + k + ": " + v); }

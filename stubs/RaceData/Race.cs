@@ -11,7 +11,7 @@ namespace RaceData
 	class Options
 	{
 		public string Venue = "Randwick", Name, Url = "http://127.0.0.1:8181/";
-		public int Number = 1, Runners = 8, Distance = 1200, Seed = 1, Wait = 30;
+		public int Number = 1, Runners = 8, Distance = 1200, Seed = 1, Wait = 30, Port = 60317;
 		public DateTime Date = DateTime.Today;
 		public TimeSpan? Time;
 		public double Speed = 1;

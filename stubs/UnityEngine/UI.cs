@@ -40,13 +40,13 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    // A call saved with the scene: target object, method name and an optional object argument.
+    // A call saved with the scene: target object, method name and an optional argument (an object or a number, string or bool).
     [Serializable]
     class PersistentCall
     {
         public Object target;
         public string methodName;
-        public Object argument;
+        public object argument;
     }
 
     [Serializable]
@@ -54,7 +54,7 @@ namespace UnityEngine.Events
     {
         List<PersistentCall> calls = new List<PersistentCall>();
 
-        public void AddPersistentListener(Object target, string methodName, Object argument = null)
+        public void AddPersistentListener(Object target, string methodName, object argument = null)
             => calls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
 
         // Persistent calls run first, then the runtime listeners (as Unity does).
