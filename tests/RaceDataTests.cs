@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using TALVAVEX.Connection;
 using TALVAVEX.Default;
+using TALVAVEX.IXTEZO.UI.MENU;
 using UnityEngine;
 using Xunit;
 
@@ -115,6 +116,40 @@ public class RaceDataTests
         }
         finally
         {
+            archive.Kill();
+        }
+    }
+
+    [Fact]
+    public void OlderReplaysAreListedOnceTheTimeManagerGoesBack()
+    {
+        string remote = TestReplay.NewFolder();
+        var old = DateTime.Today.AddDays(-45);
+        Record(remote, "--runners", "2", "--distance", "800");
+        Record(remote, "--runners", "2", "--distance", "800", "--date", old.ToString("yyyy-MM-dd"));
+        string url = FreeUrl();
+        using var archive = RaceData("archive", remote, "--url", url);
+        var earliest = ReplayDataManager.earliestConsideredDate;
+        try
+        {
+            WaitFor(archive, "listening");
+            var manager = ReplayTests.DataManagerObject().GetComponent<ReplayDataManager>();
+            manager.serverUrl = url;
+            manager.StartUpdateThread();
+            ReplayTests.StepUntil(() => manager.jsonDownloadState == 1 && manager.archives.Count > 0);
+            Assert.Equal(new[] { "Current" }, manager.archives.Select(a => a.caption));
+
+            var time = new GameObject("Time").AddComponent<UITimeManager>();
+            time.dateText = time.gameObject.AddComponent<UnityEngine.UI.Text>();
+            time.OnMonthBackClick();
+            ReplayTests.StepUntil(() => manager.archives.Count == 2);
+
+            Assert.Equal(new[] { "Current", old.ToString("MMMM yyyy") }, manager.archives.Select(a => a.caption));
+            Assert.Equal("Back to " + DateTime.Today.AddMonths(-2).ToString("D"), time.dateText.text);
+        }
+        finally
+        {
+            ReplayDataManager.earliestConsideredDate = earliest;
             archive.Kill();
         }
     }

@@ -67,6 +67,33 @@ public class ReplayTests
     }
 
     [Fact]
+    public void UnknownVenueOpensTheSandbox()
+    {
+        string name = TestReplay.Write(dir, "Moonee Valley", 1, new DateTime(2026, 3, 21));
+        Player.RegisterScene("Sandbox", () => { });
+        DataManagerObject().LoadFile(name);
+        StepUntil(() => SceneManager.GetActiveScene().name == "Sandbox");
+    }
+
+    [Fact]
+    public void OfficialOrderFallsBackToFinalTimesAndFillsMissingSplits()
+    {
+        var connection = DataManagerObject();
+        foreach (var line in TestReplay.Lines("Randwick", 1))
+            if (!line.Contains("|R|R1|2|H2|1|") && !line.Contains("|I|R1|H1|1|"))
+                connection.SendReplayData(line);
+
+        var race = DataManager.manager.replayRace;
+        var order = race.HorseSortByOfficialFinishTime(true);
+
+        Assert.Equal(new[] { "Bravo", "Alpha" }, order.Select(h => h.info.name));
+        var alpha = order[1].interTimes;
+        Assert.False(alpha[0].isValid);
+        Assert.Equal("200m", alpha[0].segmentName);
+        Assert.Equal(alpha[1].stamp.AddSeconds(-10), alpha[0].stamp);
+    }
+
+    [Fact]
     public void MetaDataOrdersByFinalTimeAndFillsMissingSplits()
     {
         string name = TestReplay.Write(dir, "Randwick", 3, new DateTime(2026, 3, 21));

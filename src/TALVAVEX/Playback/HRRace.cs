@@ -480,11 +480,11 @@ namespace TALVAVEX.Playback {
                 List<HRHorse> z;
 
 
-                // 999 is treated as the unset finalRank marker. Only the first entry is checked,
-                // so one set rank switches the whole list to ordering by finalRank.
-                if (toSort.Count > 0 && toSort[0].finalRank != 999)
+                // -1, HRHorse's default, is the unset finalRank marker. Only the first entry is
+                // checked, so one set rank switches the whole list to ordering by finalRank.
+                if (toSort.Count > 0 && toSort[0].finalRank != -1)
                 {
-                    Debug.LogError("OfficialFinishTime: Final Rank of toSort[0] != 999");
+                    Debug.LogError("OfficialFinishTime: Final Rank of toSort[0] != -1");
                     z = toSort.OrderBy(o => o.finalRank).ToList<HRHorse>();
                 }
                 else
