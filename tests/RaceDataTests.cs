@@ -59,6 +59,17 @@ public class RaceDataTests
         return "http://127.0.0.1:" + port + "/";
     }
 
+    /// <summary>The menu's replay list of the archive once its index is in.</summary>
+    static ReplayDataManager Listing(Process archive, string url)
+    {
+        WaitFor(archive, "listening");
+        var manager = ReplayTests.DataManagerObject().GetComponent<ReplayDataManager>();
+        manager.serverUrl = url;
+        manager.StartUpdateThread();
+        ReplayTests.StepUntil(() => manager.jsonDownloadState == 1 && manager.archives.Count > 0);
+        return manager;
+    }
+
     [Fact]
     public void RecordedRaceLoadsIntoTheReplayRace()
     {
@@ -90,11 +101,7 @@ public class RaceDataTests
         using var archive = RaceData("archive", remote, "--url", url);
         try
         {
-            WaitFor(archive, "listening");
-            var manager = ReplayTests.DataManagerObject().GetComponent<ReplayDataManager>();
-            manager.serverUrl = url;
-            manager.StartUpdateThread();
-            ReplayTests.StepUntil(() => manager.jsonDownloadState == 1 && manager.archives.Count > 0);
+            var manager = Listing(archive, url);
 
             var archived = Assert.Single(manager.archives);
             Assert.Equal("Current", archived.caption);
@@ -132,11 +139,7 @@ public class RaceDataTests
         var earliest = ReplayDataManager.earliestConsideredDate;
         try
         {
-            WaitFor(archive, "listening");
-            var manager = ReplayTests.DataManagerObject().GetComponent<ReplayDataManager>();
-            manager.serverUrl = url;
-            manager.StartUpdateThread();
-            ReplayTests.StepUntil(() => manager.jsonDownloadState == 1 && manager.archives.Count > 0);
+            var manager = Listing(archive, url);
             Assert.Equal(new[] { "Current" }, manager.archives.Select(a => a.caption));
 
             var time = new GameObject("Time").AddComponent<UITimeManager>();
