@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // The host example's scenes driven through its commands, as a user types them.
-public class HostTests
+public partial class HostTests
 {
     readonly string dir = TestReplay.NewFolder();
 
@@ -86,11 +86,7 @@ public class HostTests
     [Fact]
     public void LocalReplayOpenedFromTheMenuRunsToItsFinishList()
     {
-        TestReplay.Write(dir, "Warwick", 4, DateTime.Today);
-        Start();
-        Click("Replays Local", "Month", "Date", "Replay");
-        WaitFor(() => SceneManager.GetActiveScene().name == "Warwick" && Screen().Contains("Warwick 21/03/2026"));
-        Shows("Maiden Plate 21/03/2026 Warwick", "[Start]");
+        OpenRace();
         Click("Start", "FFW");
         WaitFor(() => Screen().Contains("BRAVO"));
         Shows("1 | 2 | BRAVO | 2 | 79.2", "2 | 1 | ALPHA | 1 | 75.6", "0:20.10 [1]");

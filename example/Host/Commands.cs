@@ -123,12 +123,12 @@ namespace Host
             return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
         }
 
-        // Active, enabled and interactable controls named name (a clone's "(Clone)" left out),
+        // Active, enabled and interactable controls named name, with or without a clone's "(Clone)",
         // in the text screen's order: siblings by position, y down, then x.
         static IEnumerable<T> Visible<T>(string name) where T : Selectable
         {
             return Ordered(Player.AllObjects().Select(g => g.transform).Where(t => t.parent == null))
-                .Where(t => t.name.Replace("(Clone)", "") == name)
+                .Where(t => t.name == name || t.name.Replace("(Clone)", "") == name)
                 .Select(t => t.GetComponent<T>())
                 .Where(c => c != null && c.interactable && c.isActiveAndEnabled);
         }

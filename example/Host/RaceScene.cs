@@ -77,6 +77,7 @@ namespace Host
             quality.dynamicResolutionTarget = resolution;
             new GameObject("__Debug_Information").AddComponent<GUIText>();
             per.gameObject.AddComponent<QualitySettingsScriptActivator>().scripts = new MonoBehaviour[] { resolution, quality };
+            per.gameObject.GetComponent<QualitySettingsScriptActivator>().activate = false;
 
             var rail = new GameObject("Rail").AddComponent<RailCollider>();
             rail.polyCollider = rail.gameObject.AddComponent<PolygonCollider2D>();

@@ -543,7 +543,7 @@ namespace TALVAVEX.Playback {
             }
             else
             {
-                for (int i = index; i < states.Count - 2; i++)
+                for (int i = index; i < states.Count - 1; i++)
                 {
                     if (states[i].stamp - PlaybackController.playbackBegin <= elapsed && states[i + 1].stamp - PlaybackController.playbackBegin > elapsed)
                     {
