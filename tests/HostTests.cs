@@ -21,10 +21,10 @@ public partial class HostTests
         UIReplayManager.preserveState = false;
     }
 
-    void Start(string serverUrl = "http://127.0.0.1:9/")
+    void Start(string serverUrl = "http://127.0.0.1:9/", string scene = "Welcome2")
     {
         Scenes.Register(serverUrl);
-        SceneManager.LoadScene("Welcome2");
+        SceneManager.LoadScene(scene);
         Commands.Wait(0.1f);
     }
 

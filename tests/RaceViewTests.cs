@@ -69,6 +69,7 @@ public partial class HostTests
         PauseInTheRace();
         var pc = PlaybackController.INSTANCE;
         var per = pc.perCamera;
+        Camera perCamera = per.GetComponent<Camera>(), isoCamera = pc.isoCamera.GetComponent<Camera>();
         Click("Side");
         Assert.Equal(MovingCamera.PositionMode.ParallelToPosition, per.Mode);
         Click("Top");
@@ -77,18 +78,18 @@ public partial class HostTests
         Assert.Equal(MovingCamera.PositionMode.FollowPosition, per.Mode);
 
         Click("2D/3D");
-        Assert.True(pc.isoCamera.GetComponent<Camera>().enabled);
-        Assert.False(per.GetComponent<Camera>().enabled);
+        Assert.True(isoCamera.enabled);
+        Assert.False(perCamera.enabled);
         Assert.All(pc.horses, h => Assert.True(h.chipMode));
         Click("2D/3D");
-        Assert.True(per.GetComponent<Camera>().enabled);
-        Assert.False(pc.isoCamera.GetComponent<Camera>().enabled);
+        Assert.True(perCamera.enabled);
+        Assert.False(isoCamera.enabled);
         Assert.All(pc.horses, h => Assert.False(h.chipMode));
 
-        float distance = per.DistanceFactor, size = pc.isoCamera.GetComponent<Camera>().orthographicSize;
+        float distance = per.DistanceFactor, size = isoCamera.orthographicSize;
         Click("Zoom +");
         Assert.True(per.DistanceFactor < distance);
-        Assert.True(pc.isoCamera.GetComponent<Camera>().orthographicSize < size);
+        Assert.True(isoCamera.orthographicSize < size);
 
         var target = TargetController.INSTANCE;
         Click("Target +");
@@ -153,17 +154,16 @@ public partial class HostTests
     [Fact]
     public void WheelSpinsWithTheArrowKeys()
     {
-        Scenes.Register("http://127.0.0.1:9/");
-        SceneManager.LoadScene("Wheel");
-        Commands.Wait(0.1f);
+        Start(scene: "Wheel");
         var wheel = GameObject.Find("Wheel");
+        var body = wheel.GetComponent<Rigidbody>();
         var material = wheel.GetComponent<MeshRenderer>().material;
 
         Assert.Null(Commands.Run("key UpArrow 1"));
-        Assert.Equal(-19.6f, wheel.GetComponent<Rigidbody>().angularVelocity.x, 1);
+        Assert.Equal(-19.6f, body.angularVelocity.x, 1);
         Assert.Equal(0.196f, material.GetFloat("_MotionAmount"), 3);
         Assert.Null(Commands.Run("key DownArrow 3"));
-        Assert.True(wheel.GetComponent<Rigidbody>().angularVelocity.x > 25);
+        Assert.True(body.angularVelocity.x > 25);
         Assert.Equal(-0.25f, material.GetFloat("_MotionAmount"));
     }
 }

@@ -76,8 +76,9 @@ namespace Host
             var quality = per.gameObject.AddComponent<AdaptiveQuality>();
             quality.dynamicResolutionTarget = resolution;
             new GameObject("__Debug_Information").AddComponent<GUIText>();
-            per.gameObject.AddComponent<QualitySettingsScriptActivator>().scripts = new MonoBehaviour[] { resolution, quality };
-            per.gameObject.GetComponent<QualitySettingsScriptActivator>().activate = false;
+            var activator = per.gameObject.AddComponent<QualitySettingsScriptActivator>();
+            activator.scripts = new MonoBehaviour[] { resolution, quality };
+            activator.activate = false;
 
             var rail = new GameObject("Rail").AddComponent<RailCollider>();
             rail.polyCollider = rail.gameObject.AddComponent<PolygonCollider2D>();
