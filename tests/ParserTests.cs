@@ -43,6 +43,7 @@ public class ParserTests
         Assert.Equal(new Vector3(1, 3, 2), segment.Point0);
         Assert.Equal(new Vector3(4, 6, 5), segment.Point1);
 
+        Assert.Equal("2.1", Parse<VersionInfo>("S", "V|2.1").version);
         Assert.IsType<HeartBeat>(HRParser.ParseString(TestReplay.Line("M", 0, "RR1")));
         Assert.Null(HRParser.ParseString(TestReplay.Line("M", 0, "X|1")));
     }

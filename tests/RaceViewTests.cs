@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using Host;
 using TALVAVEX.CameraSystem;
 using TALVAVEX.Playback;
@@ -102,6 +104,27 @@ public partial class HostTests
         Click("Silk(Clone) 2");
         var horse = Assert.Single(pc.horses, h => h.showSilk);
         Assert.Same(horse.transform, per.CustomTarget);
+
+        PlaybackController.SetCameraMode(MovingCamera.PositionMode.AbovePosition);
+        Assert.True(perCamera.enabled);
+    }
+
+    [Fact]
+    public void CameraTargetWaitsForARunnerWithSamples()
+    {
+        var pc = new GameObject("Playback").AddComponent<PlaybackController>();
+        pc.enabled = false;
+        PlaybackController.INSTANCE = pc;
+        var horse = new GameObject("Horse").AddComponent<Horse>();
+        horse.enabled = false;
+        horse.dataHorse = new HRHorse(new HorseInfo { state = "ACK" });
+        pc.horses.Add(horse);
+        var target = new GameObject("Target").AddComponent<TargetController>();
+        Player.Step(0.02f);
+
+        typeof(TargetController).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, null);
+        target.HardUpdate();
+        Assert.Equal(Vector3.zero, target.transform.position);
     }
 
     [Fact]
@@ -138,6 +161,19 @@ public partial class HostTests
         Assert.Equal(Vector3.zero, config.offset);
         Assert.Equal(Vector3.one, config.scale);
         Assert.Equal(0, config.rotation);
+
+        // A device whose locale writes a decimal comma still reads the file's decimal points.
+        File.WriteAllText(partial, "<venue><position x=\"1.5\" y=\"0\" z=\"-2.5\"/><scale x=\"1\" y=\"1\" z=\"1\"/><rotation y=\"22.5\"/></venue>");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(new Vector3(1.5f, 0, -2.5f), new VenueConfig(partial).offset);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -94,6 +94,32 @@ public class ReplayTests
     }
 
     [Fact]
+    public void OneStateAndOneSampleAreAnsweredAsTheyArrive()
+    {
+        var connection = DataManagerObject();
+        var lines = TestReplay.Lines("Randwick", 1);
+        foreach (var line in lines.Take(10).Append(lines[11]))
+            connection.SendReplayData(line);
+        var race = DataManager.manager.replayRace;
+        var alpha = race.horses[0];
+        PlaybackController.playbackBegin = alpha.positionData[0].data.stamp;
+
+        Assert.Equal("S", race.GetState(TimeSpan.Zero).state);
+        Assert.Same(alpha.positionData[0], alpha.GetData(TimeSpan.Zero));
+        Assert.Equal(alpha.positionData[0].data.position, alpha.GetPositionLive(TimeSpan.Zero, 5));
+    }
+
+    [Fact]
+    public void StartOnASampleStampMarksThatSample()
+    {
+        var connection = DataManagerObject();
+        foreach (var line in TestReplay.Lines("Randwick", 1))
+            connection.SendReplayData(line.Contains("|S|R1|R|") ? TestReplay.Line("P", 10, "S|R1|R|14:05|00:00:00|14:05") : line);
+
+        Assert.All(DataManager.manager.replayRace.horses, h => Assert.Equal(5, h.startIndex));
+    }
+
+    [Fact]
     public void MetaDataOrdersByFinalTimeAndFillsMissingSplits()
     {
         string name = TestReplay.Write(dir, "Randwick", 3, new DateTime(2026, 3, 21));
@@ -111,6 +137,14 @@ public class ReplayTests
         Assert.Equal("200m", alpha.interTimes[0].segmentName);
         Assert.Equal(401.5f, alpha.distanceTraveled);
         Assert.Equal("Good 4", file.racecondition.trackCondition);
+
+        // A race with no splits and no result yet keeps its runners.
+        string unrun = TestReplay.Write(dir, "Randwick", 4, new DateTime(2026, 3, 21));
+        File.WriteAllLines(Path.Combine(dir, "Replays", unrun + ".m"), TestReplay.Lines("Randwick", 4)
+            .Where(l => !l.Contains("|L|") && !l.Contains("|T|")));
+        var unrunFile = new ReplayFile(unrun);
+        unrunFile.LoadMetaData();
+        Assert.Equal(new[] { "Alpha", "Bravo" }, unrunFile.metaHorses.Select(h => h.info.name));
     }
 
     [Fact]

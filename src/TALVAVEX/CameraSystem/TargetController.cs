@@ -53,8 +53,11 @@ namespace TALVAVEX.CameraSystem
         {
             // Places this transform 3 units behind the runner and 2 up, facing along the runner's
             // heading.
-            transform.forward = LookAtFirst(targetIndex).forward;
-            transform.position = LookAtFirst(targetIndex).position + transform.forward.normalized * -3 + new Vector3(0f, 2f, 0f);
+            var first = LookAtFirst(targetIndex);
+            if (first == null)
+                return;
+            transform.forward = first.forward;
+            transform.position = first.position + transform.forward.normalized * -3 + new Vector3(0f, 2f, 0f);
 
         }
         void OnDrawGizmos()
@@ -83,9 +86,13 @@ namespace TALVAVEX.CameraSystem
             {
                 if (PlaybackController.INSTANCE.horses.Count > 0)
                 {
-                    var target = LookAtFirst(targetIndex).position;
+                    // No runner to follow yet (none has samples, or all are out).
+                    var first = LookAtFirst(targetIndex);
+                    if (first == null)
+                        return;
+                    var target = first.position;
 
-                    var ownForward = LookAtFirst(targetIndex).forward;
+                    var ownForward = first.forward;
 
                     Vector3 direction = target;
                     direction = Vector3.Distance(direction, transform.position) * ownForward;
@@ -232,8 +239,9 @@ namespace TALVAVEX.CameraSystem
                         // Replay uses the rank at the current playback time. A runner below y = 0
                         // with that rank is passed over: the wanted rank becomes the next one and
                         // targetIndex drops by one, which also renews the search on the next call.
+                        // Runners are taken in rank order, so the next rank is still ahead.
                         int toRank = index;
-                        foreach (var obj in PlaybackController.INSTANCE.horses)
+                        foreach (var obj in PlaybackController.INSTANCE.horses.OrderBy(o => o.dataHorse.positionData.Count > 0 ? o.dataHorse.GetData(PlaybackController.playbackTimeSpan).data.rank : 0))
                         {
                             if (obj.dataHorse.positionData.Count > 0)
                                 if (obj.dataHorse.GetData(PlaybackController.playbackTimeSpan).data.rank == toRank + 1)

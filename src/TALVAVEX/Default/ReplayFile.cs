@@ -270,7 +270,8 @@ namespace TALVAVEX.Default{
 					//At the end of the race, neither recovery information, nor the last second, nor anything other could possibly be
 					//an indicator for the horse with the R. If there even is one.
 					
-					this.metaHorses = this.metaHorses.OrderBy(o=>o.interTimes[o.interTimes.Count-1].rank).ToList();
+					// Runners without intermediates go last.
+					this.metaHorses = this.metaHorses.OrderBy(o=>o.interTimes.Count > 0 ? o.interTimes[o.interTimes.Count-1].rank : int.MaxValue).ToList();
 				}
 				
 				for(int m = 0;m<this.brokenMetaHorses.Count;m++){

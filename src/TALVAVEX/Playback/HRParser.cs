@@ -139,6 +139,11 @@ namespace TALVAVEX.Playback
                             return DataType.FinalRanking;
                     }
                     break;
+                case PackageType.System:
+                    // The answer to RequestVersion, which ParseString reads in its Venue branch.
+                    if (c == 'V')
+                        return DataType.Venue;
+                    break;
             }
             return DataType.Unknown;
         }

@@ -521,13 +521,13 @@ namespace TALVAVEX.Playback {
         /// <summary>
         /// The starting index guess is elapsed divided by the whole span, which is 0 or 1 for any
         /// elapsed within the race. The scans then compare against PlaybackController.playbackBegin
-        /// rather than the first state stamp. An empty list, or states sharing one stamp, makes the
-        /// division or indexing throw.
+        /// rather than the first state stamp. States sharing one stamp start the scan at 0; an
+        /// empty list makes the indexing throw.
         /// </summary>
         public RaceState GetState(TimeSpan elapsed) {
             DateTime start = states[0].stamp;
             DateTime end = states[states.Count - 1].stamp;
-            int index = (int)(elapsed.Ticks / (end - start).Ticks);
+            int index = end == start ? 0 : (int)(elapsed.Ticks / (end - start).Ticks);
             DateTime ticksPosition = states[index].stamp;
             bool positiveDelta = ticksPosition > start.Add(elapsed);
             if (positiveDelta)

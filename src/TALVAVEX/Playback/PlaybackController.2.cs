@@ -218,10 +218,8 @@ namespace TALVAVEX.Playback
                     }
                     for (int i = 0; i < startIndex; i++)
                     {
-                        // The loop covers startIndex down to 1, and index 0 is never pinned; it
-                        // also writes over startIndex itself, which the loop above had set.
-                        positionData[startIndex - i].data.position = altStartPosition;
-                        positionData[startIndex - i].data.CoG = positionData[startPlusIndex].data.CoG;
+                        positionData[i].data.position = altStartPosition;
+                        positionData[i].data.CoG = positionData[startPlusIndex].data.CoG;
                     }
                     start_filtered = true;
                 }
@@ -231,20 +229,20 @@ namespace TALVAVEX.Playback
         }
         /// <summary>
         /// Reads the start stamp from ConnectionManager.dataManager.replayRace, so it works only
-        /// for replay data. The start and start+FILTER_TIME indices are the first samples after
-        /// each boundary.
+        /// for replay data. The start and start+FILTER_TIME indices are the first samples at or
+        /// after each boundary.
         /// </summary>
         public void AddPositionData(PosData pD)
         {
             if (positionData.Count > 0)
             {
-                if (positionData[positionData.Count - 1].data.stamp < Default.ConnectionManager.dataManager.replayRace.startStamp && pD.data.stamp > Default.ConnectionManager.dataManager.replayRace.startStamp)
+                if (positionData[positionData.Count - 1].data.stamp < Default.ConnectionManager.dataManager.replayRace.startStamp && pD.data.stamp >= Default.ConnectionManager.dataManager.replayRace.startStamp)
                 {
                     startIndex = positionData.Count;
                     start_posData = pD;
                 }
 
-                if (positionData[positionData.Count - 1].data.stamp < Default.ConnectionManager.dataManager.replayRace.startStamp.AddSeconds(FILTER_TIME) && pD.data.stamp > Default.ConnectionManager.dataManager.replayRace.startStamp.AddSeconds(FILTER_TIME))
+                if (positionData[positionData.Count - 1].data.stamp < Default.ConnectionManager.dataManager.replayRace.startStamp.AddSeconds(FILTER_TIME) && pD.data.stamp >= Default.ConnectionManager.dataManager.replayRace.startStamp.AddSeconds(FILTER_TIME))
                 {
                     start_plus_posData = pD;
                     startPlusIndex = positionData.Count;
@@ -265,14 +263,13 @@ namespace TALVAVEX.Playback
         }
 
         /// <summary>
-        /// The first check measures from the first sample and the second from playbackBegin; the
-        /// last two samples are never returned.
+        /// Both checks measure from playbackBegin; the last two samples are never returned.
         /// </summary>
         public UnityEngine.Vector3 GetPositionSharp(TimeSpan elapsed)
         {
             for (int i = 0; i < positionData.Count - 2; i++)
             {
-                if (positionData[i].data.stamp - positionData[0].data.stamp <= elapsed && positionData[i + 1].data.stamp - PlaybackController.playbackBegin > elapsed)
+                if (positionData[i].data.stamp - PlaybackController.playbackBegin <= elapsed && positionData[i + 1].data.stamp - PlaybackController.playbackBegin > elapsed)
                 {
                     return positionData[i].data.position;
                 }
@@ -446,8 +443,8 @@ namespace TALVAVEX.Playback
                 {
                     endIndex = positionData.Count - 1;
                 }
-                // Reads index + 1, so index must be below the last sample; FindIndexLive can
-                // return the last index when deltaTicks is zero.
+                // Reads index + 1, so index must be below the last sample, as FindIndexLive
+                // returns it.
                 float myDeltaT = (float)((elapsed - (positionData[index].data.stamp - PlaybackController.playbackBegin)).TotalMilliseconds / (positionData[index + 1].data.stamp - positionData[index].data.stamp).TotalMilliseconds);
 
                 float divider = 1;
@@ -516,7 +513,7 @@ namespace TALVAVEX.Playback
             long deltaTicks = endTicks - startTicks;
             if (deltaTicks == 0)
             {
-                return 0;
+                return -1;
             }
 
             // First guess assumes samples are evenly spaced in time: elapsed / total span * count.
@@ -574,9 +571,12 @@ namespace TALVAVEX.Playback
             long startTicks = positionData[0].data.stamp.Ticks;
             long endTicks = positionData[positionData.Count - 1].data.stamp.Ticks;
             long deltaTicks = endTicks - startTicks;
+            // A single sample or equal stamps give no interval to find.
+            if (deltaTicks == 0)
+            {
+                return -1;
+            }
 
-            // Unlike FindIndexLive, deltaTicks is not checked here, so a single sample or equal
-            // stamps give a division by zero.
             int index = (int)(ticks * (long)positionData.Count / deltaTicks);
             // Within about one second (1e7 ticks) of the previous query, the search starts from
             // the last index found and not from the estimate.

@@ -38,15 +38,15 @@ namespace TALVAVEX.Playback {
                 xmlDocument = new System.Xml.XmlDocument();
                 xmlDocument.Load(path);
                 var position = xmlDocument.DocumentElement.SelectSingleNode("position");
-                offset = new Vector3(System.Convert.ToSingle(position.Attributes["x"].Value), System.Convert.ToSingle(position.Attributes["y"].Value), System.Convert.ToSingle(position.Attributes["z"].Value));
+                offset = new Vector3(System.Convert.ToSingle(position.Attributes["x"].Value, System.Globalization.CultureInfo.InvariantCulture), System.Convert.ToSingle(position.Attributes["y"].Value, System.Globalization.CultureInfo.InvariantCulture), System.Convert.ToSingle(position.Attributes["z"].Value, System.Globalization.CultureInfo.InvariantCulture));
 
                 var scale = xmlDocument.DocumentElement.SelectSingleNode("scale");
-                this.scale = new Vector3(System.Convert.ToSingle(scale.Attributes["x"].Value), System.Convert.ToSingle(scale.Attributes["y"].Value), System.Convert.ToSingle(scale.Attributes["z"].Value));
+                this.scale = new Vector3(System.Convert.ToSingle(scale.Attributes["x"].Value, System.Globalization.CultureInfo.InvariantCulture), System.Convert.ToSingle(scale.Attributes["y"].Value, System.Globalization.CultureInfo.InvariantCulture), System.Convert.ToSingle(scale.Attributes["z"].Value, System.Globalization.CultureInfo.InvariantCulture));
 
                 var rotation = xmlDocument.DocumentElement.SelectSingleNode("rotation");
                 // Only the y angle is read, because the venue is only turned about the vertical
                 // axis.
-                this.rotation = System.Convert.ToSingle(rotation.Attributes["y"].Value);
+                this.rotation = System.Convert.ToSingle(rotation.Attributes["y"].Value, System.Globalization.CultureInfo.InvariantCulture);
                 Debug.Log("VenueConfig: Successfully loaded config " + path + ".");
             } catch(Exception e) {
                 Debug.LogError(e);
@@ -238,7 +238,7 @@ namespace TALVAVEX.Playback {
 
         public static void SetCameraMode(CameraSystem.MovingCamera.PositionMode mode) {
             // Keeps the current 2D/3D choice and side and changes only the position mode.
-            SetCameraMode(mode, INSTANCE.perCamera.GetComponent<Camera>().enabled, INSTANCE.perCamera.LeftSide);
+            SetCameraMode(mode, INSTANCE.isoCamera.GetComponent<Camera>().enabled, INSTANCE.perCamera.LeftSide);
         }
 
         public static CameraSystem.MovingCamera.PositionMode GetCameraMode() {
@@ -575,7 +575,10 @@ namespace TALVAVEX.Playback {
                 }catch {}
             }
 
-            // If no runner has start data, c is 0 and the average comes out NaN.
+            // Nothing to spread until a runner has start data.
+            if (c == 0) {
+                return;
+            }
             startline /= c;
             c = 0;
 
@@ -586,6 +589,9 @@ namespace TALVAVEX.Playback {
                 }catch { }
             }
 
+            if (c == 0) {
+                return;
+            }
             startline_plus /= c;
 
             List<HRHorse> laneSortedHorses = new List<HRHorse>(currentStats.horsesByRank.OrderBy(o=>o.info.lane));
@@ -642,9 +648,10 @@ namespace TALVAVEX.Playback {
                 }
             }
 
-            // This runs every frame, so the timeScale restored above is replaced by the playback
-            // speed straight away.
-            Time.timeScale = _playbackSpeed;
+            // Outside a freeze, time runs at the playback speed.
+            if (freezeCount == 0) {
+                Time.timeScale = _playbackSpeed;
+            }
             if (startSynched) {
                 // A jump of more than 5000 ticks (0.5 ms) from the last frame's time is treated as
                 // a seek: the cameras snap and time freezes for two frames.
