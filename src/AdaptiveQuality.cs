@@ -82,8 +82,8 @@ public class AdaptiveQuality : MonoBehaviour {
 				} while(times.Count > 1 && delta >= adoptionTime);
 				
 				if(previousDelta >= adoptionTime) {
-					// Example: 31 timestamps over 1.02 s gives about 30.4 fps.
-					framesPerSecond = times.Count / previousDelta;
+					// Example: 31 timestamps (30 frames) over 1.02 s gives about 29.4 fps.
+					framesPerSecond = (times.Count - 1) / previousDelta;
 					
 					times.Clear();
 				}

@@ -157,17 +157,21 @@ public class DynamicResolution : MonoBehaviour
 			if(dynamicRenderTarget != null) {
 				int targetWidth = camera.targetTexture ? camera.targetTexture.width : Screen.width;
 				int targetHeight = camera.targetTexture ? camera.targetTexture.height : Screen.height;
+				// The camera rendered only the lower left currentWidth x currentHeight of the
+				// offscreen texture, so only that part is copied.
+				Vector2 rendered = new Vector2((float)currentWidth / dynamicRenderTarget.width, (float)currentHeight / dynamicRenderTarget.height);
 				
 				// The supersampling shader is used only when sizes differ; it reads the texture
 				// with point filtering.
 				if(highQualityFiltering && (dynamicRenderTarget.width != targetWidth || dynamicRenderTarget.height != targetHeight)) {
 					dynamicRenderTarget.filterMode = FilterMode.Point;
+					superSamplingShader.mainTextureScale = rendered;
 					
 					Graphics.Blit(dynamicRenderTarget, camera.targetTexture, superSamplingShader);
 				} else {
 					dynamicRenderTarget.filterMode = FilterMode.Bilinear;
 					
-					Graphics.Blit(dynamicRenderTarget, camera.targetTexture);
+					Graphics.Blit(dynamicRenderTarget, camera.targetTexture, rendered, Vector2.zero);
 				}
 			}
 		}

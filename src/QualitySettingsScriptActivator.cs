@@ -23,9 +23,9 @@ public class QualitySettingsScriptActivator : MonoBehaviour
 	void Update ()
 	{
 		int quality = (QualitySettings.GetQualityLevel() >= actionBarrier ? (1) : (0));
-		// The activation follows only the activate flag; quality is computed but does not affect
-		// it.
-		int activation = (activate == false ? (1) : (0));
+		// At or above actionBarrier the scripts are enabled when activate is set, disabled when
+		// it is not; below it the other way round.
+		int activation = (activate == false ? (1 - quality) : (quality));
 		
 		if(activation != previousActivation) {
 			foreach(MonoBehaviour script in scripts) {

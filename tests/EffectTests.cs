@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Cymevik.Utility;
 using TALVAVEX.Utility;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 using Xunit;
 
-// Scripts with no screen of their own: the rail fade and the post-processing materials.
+// Scripts with no screen of their own: the rail fade, the post-processing materials, the quality
+// script activator and the touch controller.
 public class EffectTests
 {
     public EffectTests()
@@ -49,5 +51,39 @@ public class EffectTests
         factory.Dispose();
         Player.Step(0.02f);
         Assert.True(bloom == null && blur == null);
+    }
+
+    [Fact]
+    public void QualityActivatorTurnsItsScriptsOnFromItsBarrierUp()
+    {
+        var camera = new GameObject("Camera").AddComponent<Camera>();
+        var resolution = camera.gameObject.AddComponent<DynamicResolution>();
+        var activator = camera.gameObject.AddComponent<QualitySettingsScriptActivator>();
+        activator.scripts = new MonoBehaviour[] { resolution };
+        QualitySettings.SetQualityLevel(2);
+        Player.Step(0.02f);
+        Assert.True(resolution.enabled);
+        QualitySettings.SetQualityLevel(0);
+        Player.Step(0.02f);
+        Assert.False(resolution.enabled);
+        activator.activate = false;
+        Player.Step(0.02f);
+        Assert.True(resolution.enabled);
+    }
+
+    [Fact]
+    public void PinchReportsOpenOnceAfterTheFingersLift()
+    {
+        new GameObject("TouchController").AddComponent<TouchController>();
+        Touch Finger(int id, float x, TouchPhase phase) => new Touch { fingerId = id, position = new Vector2(x, 360), phase = phase };
+        Input.SetTouches(new[] { Finger(0, 600, TouchPhase.Began), Finger(1, 680, TouchPhase.Began) });
+        Player.Step(0.02f);
+        Input.SetTouches(new[] { Finger(0, 300, TouchPhase.Moved), Finger(1, 980, TouchPhase.Moved) });
+        Player.Step(0.02f);
+        Input.SetTouches(null);
+        Player.Step(0.02f);
+        Assert.True(TouchController.open);
+        Player.Step(0.02f);
+        Assert.False(TouchController.open || TouchController.swipe);
     }
 }

@@ -137,4 +137,14 @@ public partial class HostTests
             archive.Kill();
         }
     }
+
+    [Fact]
+    public void MenuCaptionFollowsItsPanelsWithoutTheDataManager()
+    {
+        Start();
+        UnityEngine.Object.Destroy(GameObject.Find("DataManager"));
+        Commands.Wait(0.1f);
+        Click("Help");
+        Shows("[Back] | [Home] | Help");
+    }
 }

@@ -152,6 +152,19 @@ public partial class HostTests
     }
 
     [Fact]
+    public void DataBubbleStaysAboveItsHorseBesideHiddenBubbles()
+    {
+        PauseInTheRace();
+        Click("Top", "Silk(Clone) 2");
+        Commands.Wait(0.2f);
+        var horse = Assert.Single(PlaybackController.INSTANCE.horses, h => h.showSilk);
+        var bubbles = GameObject.Find("Dynamic Bubbles").GetComponent<TALVAVEX.IXTEZO.UI.DynamicBubbleManager>();
+        var bubble = Assert.Single(bubbles.managedBubbles, b => b.gameObject.activeSelf);
+        float x = PlaybackController.INSTANCE.perCamera.GetComponent<Camera>().WorldToViewportPoint(horse.transform.position).x;
+        Assert.Equal(((RectTransform)bubbles.transform).rect.width * x, ((RectTransform)bubble.transform).anchoredPosition.x, 1.0);
+    }
+
+    [Fact]
     public void WheelSpinsWithTheArrowKeys()
     {
         Start(scene: "Wheel");

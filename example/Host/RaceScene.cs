@@ -78,7 +78,8 @@ namespace Host
             new GameObject("__Debug_Information").AddComponent<GUIText>();
             var activator = per.gameObject.AddComponent<QualitySettingsScriptActivator>();
             activator.scripts = new MonoBehaviour[] { resolution, quality };
-            activator.activate = false;
+            // From level 0 up, so the quality scripts run at every level.
+            activator.actionBarrier = 0;
 
             var rail = new GameObject("Rail").AddComponent<RailCollider>();
             rail.polyCollider = rail.gameObject.AddComponent<PolygonCollider2D>();

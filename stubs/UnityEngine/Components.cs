@@ -138,6 +138,7 @@ namespace UnityEngine
 
         T Get<T>(int id) => props.TryGetValue(id, out var v) && v is T t ? t : default;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Vector2 mainTextureScale { get => props.TryGetValue(Shader.PropertyToID("_MainTex_ST"), out var v) ? (Vector2)v : new Vector2(1, 1); set => props[Shader.PropertyToID("_MainTex_ST")] = value; }
         public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
         public void SetColor(int id, Color value) => props[id] = value;
         public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
@@ -181,6 +182,7 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
+        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
     }
 
     public static class Gizmos

@@ -100,6 +100,7 @@ namespace Cymevik.Utility
 						close = true;
 					else
 						open = true;
+					touchStart = touchDistance = 0;
 				}
 			} 
 		}

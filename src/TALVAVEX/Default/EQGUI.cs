@@ -23,12 +23,14 @@ namespace TALVAVEX.Default{
 			}
 		}
 
+		static System.Random _Random = new System.Random();
+
 		/// <summary>
-		/// Builds a new Random on every call, so calls made close together can return the same
-		/// skin.
+		/// Draws from one shared Random, so calls made close together still pick independent
+		/// skins.
 		/// </summary>
 		public static Texture2D GetRandomHorseTexture() {
-			var r = new System.Random();
+			var r = _Random;
 			var list = HorseTextures.Values.ToList();
 			var max = list.Count;
 

@@ -55,9 +55,9 @@ namespace TALVAVEX.IXTEZO.UI{
 				}
 			}
 
-			// Sorted by screen x so the spreading passes below keep left-to-right order. This
-			// includes pooled bubbles that stay inactive this frame.
-			this.activeBubbles = this.managedBubbles.OrderBy(o => o.anchor).ToList();
+			// Sorted by screen x so the spreading passes below keep left-to-right order. Pooled
+			// bubbles that stay inactive this frame are left out.
+			this.activeBubbles = this.managedBubbles.Where(o => o.gameObject.activeSelf).OrderBy(o => o.anchor).ToList();
 
 			if(this.activeBubbles.Count > 0) {
 				// The forward pass pushes bubbles right so that each is at least one bubble width

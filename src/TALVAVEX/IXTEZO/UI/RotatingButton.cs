@@ -42,7 +42,7 @@ namespace TALVAVEX.IXTEZO.UI
         }
 
         /// <summary>
-        /// Sets the face immediately with no animation.
+        /// Sets the face immediately with no animation; a disabled button keeps TextureC.
         /// </summary>
         public void SetState(bool A)
         {
@@ -56,6 +56,10 @@ namespace TALVAVEX.IXTEZO.UI
             {
                 Button.GetComponent<UI.RawImage>().texture = TextureB;
                 Button.GetComponentInChildren<UI.Text>().text = CaptionB;
+            }
+            if (Disabled)
+            {
+                Button.GetComponent<UI.RawImage>().texture = TextureC;
             }
         }
 

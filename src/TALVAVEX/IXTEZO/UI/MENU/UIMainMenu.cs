@@ -227,7 +227,7 @@ namespace TALVAVEX.IXTEZO.UI.MENU
 
             // While a replay file is loading, the menu controls are hidden and the percentage is
             // shown; clock and caption updates are skipped.
-            if (DataManager.manager.GetComponent<ConnectionManager>().replay)
+            if (DataManager.manager != null && DataManager.manager.GetComponent<ConnectionManager>().replay)
             {
                 foreach (RectTransform rt in disableOnLoad)
                 {
