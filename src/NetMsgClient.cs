@@ -239,6 +239,7 @@ public class NetMsgClient
 
     public bool Disconnect()
     {
+        ConnectionType eMode = m_eConnectionMode;
         m_bStopThread = true;
         while (m_bThreadRunning)
             Thread.Sleep(1);
@@ -246,7 +247,7 @@ public class NetMsgClient
         bool bDisconnected = false;
         try
         {
-            switch (m_eConnectionMode)
+            switch (eMode)
             {
                 case ConnectionType.TCP_CLIENT:
                     m_ClientTCP.Close();
@@ -399,7 +400,8 @@ public class NetMsgClient
                     }
                     if (!bFound)
                     {
-                        m_ipUDPSenderList.Add(ipTemp.Address);
+                        lock (m_ipUDPSenderList)
+                            m_ipUDPSenderList.Add(ipTemp.Address);
                     }
                 }
 
@@ -482,7 +484,8 @@ public class NetMsgClient
                     }
                     if (!bFound)
                     {
-                        m_ipUDPSenderList.Add(ipTemp.Address);
+                        lock (m_ipUDPSenderList)
+                            m_ipUDPSenderList.Add(ipTemp.Address);
                     }
                 }
 
@@ -548,6 +551,23 @@ public class NetMsgClient
             {
                 Thread.Sleep(1);
             }
+            if (m_hMutex.WaitOne(20))
+            {
+                while (m_sSendList.Count > 0)
+                {
+                    byte[] outBytes = UTF8Encoding.UTF8.GetBytes((char)m_cMsgStart + m_sSendList[0].m_sText + (char)m_cMsgEnd);
+                    try
+                    {
+                        m_ClientUDP.Send(outBytes, outBytes.Length, m_UDPTargetAdress);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.Log(e + ": Sending failed");
+                    }
+                    m_sSendList.RemoveAt(0);
+                }
+                m_hMutex.ReleaseMutex();
+            }
         }
         oStopWatch.Stop();
         m_bThreadRunning = false;
@@ -563,7 +583,7 @@ public class NetMsgClient
         {
             if (m_sMessageList.Count > 0)
             {
-                msg = m_sMessageList[0].m_sText;
+                msg = m_sMessageList[0] is Message_0x ? UTF8Encoding.UTF8.GetString(((Message_0x)m_sMessageList[0]).m_sBytes) : m_sMessageList[0].m_sText;
                 m_sMessageList.RemoveAt(0);
                 bRet = true;
             }
@@ -580,7 +600,7 @@ public class NetMsgClient
         {
             if (m_sMessageList.Count > 0)
             {
-                msg = ((Message_0x)m_sMessageList[0]).m_sBytes;
+                msg = m_sMessageList[0] is Message_0x ? ((Message_0x)m_sMessageList[0]).m_sBytes : UTF8Encoding.UTF8.GetBytes(m_sMessageList[0].m_sText);
                 m_sMessageList.RemoveAt(0);
                 bRet = true;
             }
@@ -591,7 +611,8 @@ public class NetMsgClient
 
 	public List<IPAddress> GetUDPSenders( )
 	{
-		return m_ipUDPSenderList;
+		lock (m_ipUDPSenderList)
+			return new List<IPAddress>(m_ipUDPSenderList);
 	}
 	
     // adding message to send buffer, return true if message is added to buffer

@@ -161,7 +161,7 @@ public class RaceDataTests
     public void LiveFeedReachesTheCurrentRace()
     {
         Environment.SetEnvironmentVariable("FEED_PROVIDER", "127.0.0.2");
-        // A port of its own: a UDP port the app once bound stays bound in this process.
+        // A port of its own: a host running on this machine may hold the app's port.
         using var live = RaceData("live", "--runners", "3", "--distance", "800", "--speed", "4", "--port", "60417");
         try
         {

@@ -21,6 +21,7 @@ namespace TALVAVEX.Connection
         float reconnect = 2;
         public ConnectionManager connector;
         Socket tcpAckClient;
+        bool stopThreads = false;
         #endregion
 
         #region Properties
@@ -104,7 +105,7 @@ namespace TALVAVEX.Connection
 
         void ConnectToProviderThread()
         {
-            while (true)
+            while (!stopThreads)
             {
                 if (!tcpAckClient.Connected)
                 {
@@ -125,35 +126,44 @@ namespace TALVAVEX.Connection
                 }
                 else
                 {
-                    if (tcpAckClient.Available > 0)
+                    try
                     {
-                        byte[] buffer = new byte[3];
-                        tcpAckClient.Receive(buffer);
-                        string mess = string.Empty;
-
-                        foreach (byte b in buffer)
+                        if (tcpAckClient.Available > 0)
                         {
-                            mess += b.ToString("X2");
-                        }
+                            byte[] buffer = new byte[3];
+                            tcpAckClient.Receive(buffer);
+                            string mess = string.Empty;
 
-                        if (buffer[0] == 0x02 && buffer[2] == 0x03 && buffer[1] == 0x15)
+                            foreach (byte b in buffer)
+                            {
+                                mess += b.ToString("X2");
+                            }
+
+                            if (buffer[0] == 0x02 && buffer[2] == 0x03 && buffer[1] == 0x15)
+                            {
+                                LogSystem.Log("Closing Backchannel " + mess);
+                                tcpAckClient.Disconnect(false);
+                                tcpAckClient.Close();
+                                tcpAckClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            }
+
+                        }
+                        if (tcpAckClient.Connected)
                         {
-                            LogSystem.Log("Closing Backchannel " + mess);
-                            tcpAckClient.Disconnect(false);
-                            tcpAckClient.Close();
-                            tcpAckClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            tcpAckClient.Send(new byte[] { 0xFF });
+                            LogSystem.Log("Subscription Connected!");
+                            Thread.Sleep(25000);
                         }
-
+                        else
+                        {
+                            LogSystem.Log("Subscription Disconnected!");
+                        }
                     }
-                    if (tcpAckClient.Connected)
-                    {
-                        tcpAckClient.Send(new byte[] { 0xFF });
-                        LogSystem.Log("Subscription Connected!");
-                        Thread.Sleep(25000);
-                    }
-                    else
+                    catch
                     {
                         LogSystem.Log("Subscription Disconnected!");
+                        tcpAckClient.Close();
+                        tcpAckClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     }
                 }
             }
@@ -163,7 +173,7 @@ namespace TALVAVEX.Connection
         #region MessageReading
         void ReadMessageThread()
         {
-            while (true)
+            while (!stopThreads)
             {
                 string msg = string.Empty;
                 byte[] binaryMessage;
@@ -172,16 +182,19 @@ namespace TALVAVEX.Connection
                     connector.SendLiveDataBinary(binaryMessage);
                 }
                 
-                for (int i = 0; i < tcpConnections.Count; i++)
+                lock (tcpConnections)
                 {
-                    if (tcpConnections[i].GetMessage(out msg))
+                    for (int i = 0; i < tcpConnections.Count; i++)
                     {
-                        connector.SendLiveData(msg);
-                    }
-                    
-                    else if (tcpConnections[i].GetConnectionState() == NetMsgClient.ConnectionType.NO_CONNECTION)
-                    {
-                        LogSystem.Log("No message on backchannel " + tcpConnections[i].GetTargetIP());   
+                        if (tcpConnections[i].GetMessage(out msg))
+                        {
+                            connector.SendLiveData(msg);
+                        }
+                        
+                        else if (tcpConnections[i].GetConnectionState() == NetMsgClient.ConnectionType.NO_CONNECTION)
+                        {
+                            LogSystem.Log("No message on backchannel " + tcpConnections[i].GetTargetIP());   
+                        }
                     }
                 }
                 Thread.Sleep(50);
@@ -193,7 +206,6 @@ namespace TALVAVEX.Connection
         #region StartUp
         void Start()
         {
-            ConnectionManager.horseRaceConnection = this;
             random = new System.Random();
             tabletProviderList = new List<string>();
             tabletProviderList.Add(System.Environment.GetEnvironmentVariable("FEED_PROVIDER") ?? "192.168.173.1");
@@ -205,6 +217,7 @@ namespace TALVAVEX.Connection
             }
             tcpAckClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             DataManager.connection = this;
+            ConnectionManager.horseRaceConnection = this;
             thread = new Thread(ReadMessageThread);
             thread.Start();
 
@@ -244,6 +257,7 @@ namespace TALVAVEX.Connection
 
         void OnDestroy()
         {
+            stopThreads = true;
             udpConnection.Disconnect();
             for (int i = 0; i < tcpConnections.Count; i++)
             {
@@ -251,12 +265,20 @@ namespace TALVAVEX.Connection
             }
             if (thread != null && thread.ThreadState == ThreadState.Running)
             {
-                thread.Abort();
+                try
+                {
+                    thread.Abort();
+                }
+                catch { }
             }
 
             if (ackThread != null && ackThread.ThreadState == ThreadState.Running)
             {
-                ackThread.Abort();
+                try
+                {
+                    ackThread.Abort();
+                }
+                catch { }
             }
 
             if (tcpAckClient != null && tcpAckClient.Connected)
@@ -297,7 +319,8 @@ namespace TALVAVEX.Connection
                 {
                     for (int i = tcpConnections.Count; i < senders.Count; i++)
                     {
-                        tcpConnections.Add(new NetMsgClient());
+                        lock (tcpConnections)
+                            tcpConnections.Add(new NetMsgClient());
                         tcpConnections[tcpConnections.Count - 1].ConnectTCPClient(senders[i].ToString(), port + 1);
                     }
                 }
