@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -26,16 +25,6 @@ public class ConnectionTests
         Environment.SetEnvironmentVariable("FEED_PROVIDER", Provider);
     }
 
-    static void Until(Func<bool> done)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 10, "timed out");
-            Thread.Sleep(10);
-        }
-    }
-
     static int FreeUdpPort()
     {
         using var probe = new UdpClient(0);
@@ -51,7 +40,7 @@ public class ConnectionTests
         tcp.ConnectTCPClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
         server = listener.AcceptTcpClient();
         listener.Stop();
-        Until(tcp.IsConnected);
+        ReplayTests.StepUntil(tcp.IsConnected, 10);
         return tcp;
     }
 
@@ -75,7 +64,7 @@ public class ConnectionTests
         int port = FreeUdpPort();
         var udp = new NetMsgClient();
         udp.ConnectUDPClient(port, true, "", 0);
-        Until(udp.IsConnected);
+        ReplayTests.StepUntil(udp.IsConnected, 10);
         udp.Disconnect();
         new UdpClient(port).Dispose();
 
@@ -95,7 +84,7 @@ public class ConnectionTests
         target.Client.ReceiveTimeout = 5000;
         var udp = new NetMsgClient();
         udp.ConnectUDPClient(FreeUdpPort(), false, "127.0.0.1", ((IPEndPoint)target.Client.LocalEndPoint).Port);
-        Until(udp.IsConnected);
+        ReplayTests.StepUntil(udp.IsConnected, 10);
         try
         {
             Assert.True(udp.SetMessage("HR|S|V?"));
@@ -118,8 +107,8 @@ public class ConnectionTests
             server.GetStream().Write(lines, 0, lines.Length);
             byte[] first = null;
             string second = null;
-            Until(() => tcp.GetMessageBinary(out first));
-            Until(() => tcp.GetMessage(out second));
+            ReplayTests.StepUntil(() => tcp.GetMessageBinary(out first), 10);
+            ReplayTests.StepUntil(() => tcp.GetMessage(out second), 10);
             tcp.Disconnect();
             Assert.Equal("HR|H|1", Encoding.UTF8.GetString(first));
             Assert.Equal("HR|H|2", second);
