@@ -97,8 +97,8 @@ namespace TALVAVEX.CameraSystem
                     Vector3 direction = target;
                     direction = Vector3.Distance(direction, transform.position) * ownForward;
 
-                    var xx = direction.magnitude;
-                    if (xx > 0)
+                    var directionLength = direction.magnitude;
+                    if (directionLength > 0)
                     {
                         if (lastDirection != Vector3.zero)
                         {
@@ -108,16 +108,16 @@ namespace TALVAVEX.CameraSystem
 
                             Vector2 dir = new Vector2(x, z);
 
-                            float sss;
+                            float measuredSpeed;
                             // Gap between this transform's position last frame and the runner now,
                             // per second: 0.5 units over 0.02 s is 25. While time is stopped,
                             // fixedDeltaTime is used as the step.
                             if (Time.timeScale > 0 && Time.deltaTime > 0)
-                                sss = ((lastTarget - target).magnitude) / Time.deltaTime;
+                                measuredSpeed = ((lastTarget - target).magnitude) / Time.deltaTime;
                             else
-                                sss = ((lastTarget - target).magnitude) / Time.fixedDeltaTime;
+                                measuredSpeed = ((lastTarget - target).magnitude) / Time.fixedDeltaTime;
 
-                            speed = Filter(speed, sss, 0.9f);
+                            speed = Filter(speed, measuredSpeed, 0.9f);
 
 
                             dir = dir.normalized;
