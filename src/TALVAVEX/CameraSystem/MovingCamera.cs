@@ -127,13 +127,13 @@ namespace TALVAVEX.CameraSystem
                 targetDirection.Position = targetDirection.Target;
             }
 
-            Vector3 targetDirectionn = targetDirection.Update(Time.unscaledDeltaTime).normalized;
+            Vector3 heading = targetDirection.Update(Time.unscaledDeltaTime).normalized;
 
 
             // Right and up are rebuilt at right angles to the smoothed heading; right is the
             // runner's right.
-            Vector3 rightNode = Vector3.Cross(upNode, targetDirectionn).normalized;
-            upNode = Vector3.Cross(targetDirectionn, rightNode).normalized;
+            Vector3 rightNode = Vector3.Cross(upNode, heading).normalized;
+            upNode = Vector3.Cross(heading, rightNode).normalized;
 
 
             switch (this.Mode)
@@ -141,25 +141,25 @@ namespace TALVAVEX.CameraSystem
 
 
                 case PositionMode.CloseFollowPosition:
-                    targetMovement.Target = CustomTarget.position + targetDirectionn * 3;
+                    targetMovement.Target = CustomTarget.position + heading * 3;
                     // Net offset is 15·DistanceFactor back and 3 + 6·(1 − DistanceFactor) up: 15
                     // back and 3 up at 1, 7.5 back and 6 up at 0.5.
-                    positionOffset.Target = CustomTarget.position - targetDirectionn * (15 * DistanceFactor) + targetDirectionn * 3 + new Vector3(0, 3 + (1 - DistanceFactor) * 6, 0) - targetMovement.Target;
+                    positionOffset.Target = CustomTarget.position - heading * (15 * DistanceFactor) + heading * 3 + new Vector3(0, 3 + (1 - DistanceFactor) * 6, 0) - targetMovement.Target;
                     alignmentAnimation.Target = (Vector3.Cross(rightNode, positionOffset.Target.normalized));
                     break;
 
 
                 case PositionMode.FollowPosition:
-                    targetMovement.Target = CustomTarget.position + targetDirectionn * 5;
-                    positionOffset.Target = CustomTarget.position - targetDirectionn * (24 * DistanceFactor) + targetDirectionn * 5 + new Vector3(0, 9 + (1 - DistanceFactor) * 9, 0) - targetMovement.Target;
+                    targetMovement.Target = CustomTarget.position + heading * 5;
+                    positionOffset.Target = CustomTarget.position - heading * (24 * DistanceFactor) + heading * 5 + new Vector3(0, 9 + (1 - DistanceFactor) * 9, 0) - targetMovement.Target;
                     alignmentAnimation.Target = (Vector3.Cross(rightNode, positionOffset.Target.normalized));
                     break;
 
                 case PositionMode.InvertFollowPosition:
-                    targetMovement.Target = CustomTarget.position + (targetDirectionn * 5);
+                    targetMovement.Target = CustomTarget.position + (heading * 5);
                     // For a level heading the camera sits 40 units ahead of the look point, facing
                     // back. DistanceFactor only changes the height.
-                    positionOffset.Target = CustomTarget.position - Vector3.Reflect(-targetDirectionn, Vector3.up) * 45 + new Vector3(0, 3 + (1 - DistanceFactor) * 9, 0) - targetMovement.Target;
+                    positionOffset.Target = CustomTarget.position - Vector3.Reflect(-heading, Vector3.up) * 45 + new Vector3(0, 3 + (1 - DistanceFactor) * 9, 0) - targetMovement.Target;
                     alignmentAnimation.Target = Vector3.Cross(rightNode, -positionOffset.Target.normalized);
                     break;
 
@@ -181,7 +181,7 @@ namespace TALVAVEX.CameraSystem
                     break;
 
                 case PositionMode.AbovePosition:
-                    targetMovement.Target = Target.position + targetDirectionn * 3;
+                    targetMovement.Target = Target.position + heading * 3;
                     // Straight up by 5 + 35·DistanceFactor²: 40 at 1, 13.75 at 0.5.
                     positionOffset.Target = targetMovement.Target + upNode * (5 + 35 * DistanceFactor * DistanceFactor) - targetMovement.Target;
                     // The up hint is the heading turned a quarter turn about the vertical, so the
@@ -189,11 +189,11 @@ namespace TALVAVEX.CameraSystem
                     if (LeftSide)
                     {
 
-                        alignmentAnimation.Target = new Vector3(targetDirectionn.z, 0, -targetDirectionn.x);
+                        alignmentAnimation.Target = new Vector3(heading.z, 0, -heading.x);
                     }
                     else
                     {
-                        alignmentAnimation.Target = new Vector3(-targetDirectionn.z, 0, targetDirectionn.x);
+                        alignmentAnimation.Target = new Vector3(-heading.z, 0, heading.x);
                     }
                     break;
             }
