@@ -31,9 +31,9 @@ public class NetMsgClient
         public Message(string text)
         {
             m_sText = text;
-            m_dStartRCV = (double)0;
-            m_dEndRCV = (double)0;
-            m_dGapRCV = (double)0;
+            m_dStartRCV = 0;
+            m_dEndRCV = 0;
+            m_dGapRCV = 0;
         }
         public Message(string text, double startRCV, double endRCV, double gapRCV)
         {
@@ -51,9 +51,9 @@ public class NetMsgClient
             : base(string.Empty)
         {
             m_sBytes = data;
-            m_dStartRCV = (double)0;
-            m_dEndRCV = (double)0;
-            m_dGapRCV = (double)0;
+            m_dStartRCV = 0;
+            m_dEndRCV = 0;
+            m_dGapRCV = 0;
         }
         public Message_0x(byte[] data, double startRCV, double endRCV, double gapRCV)
             : base(string.Empty)
