@@ -128,9 +128,9 @@ public class DynamicResolution : MonoBehaviour
 				originalRenderTarget = camera.targetTexture;
 				
 				camera.targetTexture = dynamicRenderTarget;
-				camera.pixelRect = new Rect(0, 0, (float)currentWidth, (float)currentHeight);
+				camera.pixelRect = new Rect(0, 0, currentWidth, currentHeight);
 			} else if(scaling < 1.0f) {
-				camera.pixelRect = new Rect(0, 0, (float)currentWidth, (float)currentHeight);
+				camera.pixelRect = new Rect(0, 0, currentWidth, currentHeight);
 			}
 		}
 	}
