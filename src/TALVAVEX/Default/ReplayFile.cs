@@ -296,12 +296,12 @@ namespace TALVAVEX.Default{
 				System.IO.File.Delete(Application.persistentDataPath + "/Replays/" + fileName + ".m");
 			
 			foreach(ReplayEventArchive eventArchive in ReplayDataManager.INSTANCE.archives){
-				foreach(ReplayEvent esss in eventArchive.events){
+				foreach(ReplayEvent replayEvent in eventArchive.events){
 					// Clears the downloaded flag on every listed entry with this file name, not
 					// only this object.
-					foreach(ReplayFile iOsdfI in esss.replays){
-						if(iOsdfI.fileName == fileName){
-							iOsdfI.downloaded = false;
+					foreach(ReplayFile replay in replayEvent.replays){
+						if(replay.fileName == fileName){
+							replay.downloaded = false;
 						}
 					}
 				}
