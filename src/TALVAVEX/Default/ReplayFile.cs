@@ -82,41 +82,41 @@ namespace TALVAVEX.Default{
 						
 						if(pD is HorseInfo){
 							HorseInfo hI = ((HorseInfo)pD);
-							HRHorse hRH = new HRHorse(hI);
+							HRHorse horse = new HRHorse(hI);
 							
 							// Runners marked DNS or NR are left out; DNF runners are kept apart
 							// and appended last.
-							if(hRH.state != HRHorse.HorseState.DNS && hRH.state != HRHorse.HorseState.NR){
-								if(hRH.state == HRHorse.HorseState.DNT) dnt = true;
-								if(hRH.state != HRHorse.HorseState.DNF){
-									this.metaHorses.Add(hRH);
+							if(horse.state != HRHorse.HorseState.DNS && horse.state != HRHorse.HorseState.NR){
+								if(horse.state == HRHorse.HorseState.DNT) dnt = true;
+								if(horse.state != HRHorse.HorseState.DNF){
+									this.metaHorses.Add(horse);
 								}else{
-									this.brokenMetaHorses.Add(hRH);
+									this.brokenMetaHorses.Add(horse);
 								}
 							}
 						}
 						if(pD is IntermediateTime){
 							// Only runners already read are matched, so data lines must follow the
 							// runner lines.
-							foreach(HRHorse hHH in this.metaHorses){
+							foreach(HRHorse horse in this.metaHorses){
 								IntermediateTime iT = (IntermediateTime) pD;
-								if(hHH.info.id == iT.id)
-									hHH.interTimes.Add((IntermediateTime) pD);
+								if(horse.info.id == iT.id)
+									horse.interTimes.Add((IntermediateTime) pD);
 							}
 						}
 						if(pD is JockeyInfo){
-							foreach(HRHorse hHH in this.metaHorses){
+							foreach(HRHorse horse in this.metaHorses){
 								JockeyInfo jI = (JockeyInfo)pD;
-								if(hHH.info.jockeyID == jI.id)
-									hHH.jockey = (JockeyInfo) pD;
+								if(horse.info.jockeyID == jI.id)
+									horse.jockey = (JockeyInfo) pD;
 							}
 						}
 						if(pD is DistanceInfo){
-							foreach(HRHorse hHH in this.metaHorses){
+							foreach(HRHorse horse in this.metaHorses){
 								DistanceInfo dI = (DistanceInfo)pD;
 								// Distances of 10000 or more are ignored.
-								if(hHH.info.id == dI.horseID && dI.distance < 10000) //Erroneous data
-								hHH.distanceTraveled = dI.distance;
+								if(horse.info.id == dI.horseID && dI.distance < 10000) //Erroneous data
+								horse.distanceTraveled = dI.distance;
 							}
 						}
 						if(pD is TrackCondition){
@@ -127,9 +127,9 @@ namespace TALVAVEX.Default{
 							FinalTime fT = (FinalTime)pD;
 							try{
 								foreach(FinalTime.FinishTime fI in fT.finishTimes){
-									foreach(HRHorse hHH in this.metaHorses){
-										if(hHH.id == fI.horseID)
-											hHH.finalTime = fI.finishTime;
+									foreach(HRHorse horse in this.metaHorses){
+										if(horse.id == fI.horseID)
+											horse.finalTime = fI.finishTime;
 									}
 								}
 							}catch(Exception e){
@@ -141,9 +141,9 @@ namespace TALVAVEX.Default{
 							FinalRanking fT = (FinalRanking)pD;
 							try{
 								foreach(FinalRanking.FinishRank fI in fT.finishRanks){
-									foreach(HRHorse hHH in this.metaHorses){
-										if(hHH.id == fI.horseID)
-											hHH.finalRank = fI.rank;
+									foreach(HRHorse horse in this.metaHorses){
+										if(horse.id == fI.horseID)
+											horse.finalRank = fI.rank;
 									}
 								}
 							}catch(Exception e){
@@ -153,37 +153,37 @@ namespace TALVAVEX.Default{
 					}
 				}
 				
-				HRHorse mO = null;
+				HRHorse referenceHorse = null;
 				int length = -1;
 				
 				//Get Horse with most intermediates.
 				for(int m = 0;m<metaHorses.Count;m++){
-					int h = metaHorses[m].interTimes.Count;
-					if(h > length){
-						mO = metaHorses[m];
-						length = h;
+					int count = metaHorses[m].interTimes.Count;
+					if(count > length){
+						referenceHorse = metaHorses[m];
+						length = count;
 					}
 				}
 				
 				//Make sure, no horse has more intermediates than this one horse.
-				foreach(HRHorse hHH in metaHorses){
-					if(hHH.interTimes.Count > 0){
+				foreach(HRHorse horse in metaHorses){
+					if(horse.interTimes.Count > 0){
 						if(firstFinish == null){
-							firstFinish = hHH.interTimes[hHH.interTimes.Count -1];
+							firstFinish = horse.interTimes[horse.interTimes.Count -1];
 						}
-						if(hHH.interTimes[hHH.interTimes.Count -1].intermediateTime < firstFinish.intermediateTime){
-							firstFinish = hHH.interTimes[hHH.interTimes.Count -1];
+						if(horse.interTimes[horse.interTimes.Count -1].intermediateTime < firstFinish.intermediateTime){
+							firstFinish = horse.interTimes[horse.interTimes.Count -1];
 						}
 					}
 					
 					// first600 is the fourth-last intermediate, the earliest one among runners
 					// with the full count of more than three.
-					if(hHH.interTimes.Count == length && length > 3){
+					if(horse.interTimes.Count == length && length > 3){
 						if(first600 == null){
-							first600 = hHH.interTimes[hHH.interTimes.Count -4];
+							first600 = horse.interTimes[horse.interTimes.Count -4];
 						}
-						if(hHH.interTimes[hHH.interTimes.Count -4].intermediateTime < first600.intermediateTime){
-							first600 = hHH.interTimes[hHH.interTimes.Count -4];
+						if(horse.interTimes[horse.interTimes.Count -4].intermediateTime < first600.intermediateTime){
+							first600 = horse.interTimes[horse.interTimes.Count -4];
 						}
 					}
 				}
@@ -191,25 +191,25 @@ namespace TALVAVEX.Default{
 				// Runners missing a segment get an invalid placeholder at the same index, so
 				// segment lists line up by position.
 				for(int m = 0;m<length;m++){
-					string segment = mO.interTimes[m].segmentName;
-					int segmentID = mO.interTimes[m].segment;
-					foreach(HRHorse hHH in metaHorses){
-						if(hHH.interTimes.Count < length){
+					string segment = referenceHorse.interTimes[m].segmentName;
+					int segmentID = referenceHorse.interTimes[m].segment;
+					foreach(HRHorse horse in metaHorses){
+						if(horse.interTimes.Count < length){
 							bool found = false;
-							foreach(IntermediateTime iT in hHH.interTimes){
+							foreach(IntermediateTime iT in horse.interTimes){
 								if(iT.segmentName == segment){
 									found = true;
 									break;
 								}
 							}
 							if(!found){
-								Debug.Log("Meta fixing " + hHH.info.name + " on " + segment);
+								Debug.Log("Meta fixing " + horse.info.name + " on " + segment);
 								IntermediateTime missing = new IntermediateTime();
 								missing.isValid = false;
 								missing.segmentName = segment;
 								missing.segment = segmentID;
 								
-								hHH.interTimes.Insert(m, missing);
+								horse.interTimes.Insert(m, missing);
 							}
 						}
 					}
