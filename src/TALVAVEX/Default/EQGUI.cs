@@ -30,11 +30,10 @@ namespace TALVAVEX.Default{
 		/// skins.
 		/// </summary>
 		public static Texture2D GetRandomHorseTexture() {
-			var r = _Random;
 			var list = HorseTextures.Values.ToList();
 			var max = list.Count;
 
-			return list[r.Next(max)];
+			return list[_Random.Next(max)];
 		}
 	}
 }
