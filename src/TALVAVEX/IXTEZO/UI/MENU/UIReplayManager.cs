@@ -190,13 +190,13 @@ namespace TALVAVEX.IXTEZO.UI.MENU
                 if (horse.state == HRHorse.HorseState.DNT)
                     rankString = "DNT";
 
-                string  l3time = "---------";
+                string  last3FText = "---------";
 
                 if (!invalidTime)
                 {
                     // Formatted as m:ss.cc, so 1:05.347 shows as "1:05.34" because hundredths are
                     // truncated.
-                    l3time = last3Fsection.Minutes.ToString("0")+":"+last3Fsection.Seconds.ToString("00")+"."+(last3Fsection.Milliseconds / 10).ToString("00");
+                    last3FText = last3Fsection.Minutes.ToString("0")+":"+last3Fsection.Seconds.ToString("00")+"."+(last3Fsection.Milliseconds / 10).ToString("00");
                 }
 
                 finishList.AddHorse("" +rankString
@@ -205,7 +205,7 @@ namespace TALVAVEX.IXTEZO.UI.MENU
                     , "" + horse.info.lane
                     , tSpeed.ToString("0.0")
                     , "" + bestSectionTime.Minutes.ToString("0") + ":" + bestSectionTime.Seconds.ToString("00") + "." + (bestSectionTime.Milliseconds / 10).ToString("00")
-                    , ""+l3time
+                    , ""+last3FText
                     , "" + horse.distanceTraveled.ToString("0.0")
                     );
 
@@ -325,22 +325,22 @@ namespace TALVAVEX.IXTEZO.UI.MENU
                     selectedArchive = null;
                     selectedEvent = null;
 
-                    for (int evtarIndex = 0; evtarIndex < ReplayDataManager.INSTANCE.archives.Count; evtarIndex ++)
+                    for (int archiveIndex = 0; archiveIndex < ReplayDataManager.INSTANCE.archives.Count; archiveIndex ++)
                     {
-                        var evtar = ReplayDataManager.INSTANCE.archives[evtarIndex];
+                        var archive = ReplayDataManager.INSTANCE.archives[archiveIndex];
                         var arc = Instantiate(archivePrefab);
 
                         arc.gameObject.SetActive(true);
                         arc.transform.SetParent(container);
                         arc.transform.localScale = Vector3.one;
                         // Rows are 95 units apart, and the container height grows to fit them.
-                        arc.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, evtarIndex * -95);
+                        arc.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, archiveIndex * -95);
                         arc.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(0, arc.transform.GetComponent<RectTransform>().sizeDelta.y);
 
-                        arc.archive = evtar;
+                        arc.archive = archive;
 
-                        arc.caption.text = evtar.caption;
-                        container.sizeDelta = new Vector2(container.sizeDelta.x , (95) * (evtarIndex+1));
+                        arc.caption.text = archive.caption;
+                        container.sizeDelta = new Vector2(container.sizeDelta.x , (95) * (archiveIndex+1));
                     }
                     currentMode = mode;
                     break;
@@ -348,21 +348,21 @@ namespace TALVAVEX.IXTEZO.UI.MENU
                     selectedArchive = null;
                     selectedEvent = null;
 
-                    for (int evtarIndex = 0; evtarIndex < ReplayDataManager.INSTANCE.localArchives.Count; evtarIndex++)
+                    for (int archiveIndex = 0; archiveIndex < ReplayDataManager.INSTANCE.localArchives.Count; archiveIndex++)
                     {
-                        var evtar = ReplayDataManager.INSTANCE.localArchives[evtarIndex];
+                        var archive = ReplayDataManager.INSTANCE.localArchives[archiveIndex];
                         var arc = Instantiate(archivePrefab);
 
                         arc.gameObject.SetActive(true);
                         arc.transform.SetParent(container);
                         arc.transform.localScale = Vector3.one;
-                        arc.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, evtarIndex * -95);
+                        arc.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, archiveIndex * -95);
                         arc.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(0, arc.transform.GetComponent<RectTransform>().sizeDelta.y);
 
-                        arc.archive = evtar;
+                        arc.archive = archive;
 
-                        arc.caption.text = evtar.caption;
-                        container.sizeDelta = new Vector2(container.sizeDelta.x, (95) * (evtarIndex + 1));
+                        arc.caption.text = archive.caption;
+                        container.sizeDelta = new Vector2(container.sizeDelta.x, (95) * (archiveIndex + 1));
                     }
                     currentMode = mode;
                     break;
