@@ -140,9 +140,7 @@ namespace TALVAVEX.IXTEZO.UI.MENU
         /// </summary>
         public void Start()
         {
-            System.DateTime dt = System.DateTime.Now;
-
-            this.punterStart = dt;
+            this.punterStart = System.DateTime.Now;
 
             UIMainMenu.INSTANCE = this;
 
