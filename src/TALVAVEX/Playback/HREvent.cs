@@ -53,9 +53,9 @@ namespace TALVAVEX.Playback
                 }
             }
 
-            HRRace race2 = new HRRace(raceInfo);
-            race2.raceIndex = raceIndex;
-            races.Add(race2);
+            HRRace newRace = new HRRace(raceInfo);
+            newRace.raceIndex = raceIndex;
+            races.Add(newRace);
 
 
 
