@@ -340,11 +340,10 @@ namespace TALVAVEX.Playback {
         public static Orientation GetPosition(HRHorse horse, TimeSpan stamp) {
             //Get Position in Global Coordinate System;
             var state = horse.info.state;
-            var pdc = horse.positionData.Count;
             // A runner that did not start is left out when its info state, first sample or last
             // sample is marked "DNS", or when it is not in the normal state; it is then parked out
             // of sight.
-            if (pdc > 0 && state != "DNS" && horse.positionData[horse.positionData.Count - 1].data.state.ToUpper().Contains("DNS") == false
+            if (horse.positionData.Count > 0 && state != "DNS" && horse.positionData[horse.positionData.Count - 1].data.state.ToUpper().Contains("DNS") == false
             && horse.positionData[0].data.state.ToUpper().Contains("DNS") == false
             && state.Contains("DNS") == false && horse.state == HRHorse.HorseState.ACK) {  
                 Vector3 position = horse.GetPosition(stamp);
