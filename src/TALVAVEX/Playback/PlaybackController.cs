@@ -427,13 +427,13 @@ namespace TALVAVEX.Playback {
             _ticks = 0;
         }
 
-        public static float ReplayPos(DateTime xSpan) {
-            var aSpan = xSpan - playbackBegin;
-            var bSpan = playbackEnd - playbackBegin;
+        public static float ReplayPos(DateTime stamp) {
+            var elapsed = stamp - playbackBegin;
+            var length = playbackEnd - playbackBegin;
 
             // Fraction of the replay window, 0 at the start and 1 at the end; a stamp halfway
             // between gives 0.5.
-            return (float) aSpan.Ticks / (float) bSpan.Ticks;
+            return (float) elapsed.Ticks / (float) length.Ticks;
         }
 
         /// <summary>
