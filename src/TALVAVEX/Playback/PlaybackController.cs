@@ -452,21 +452,21 @@ namespace TALVAVEX.Playback {
             float[] returnArray = new float[indexes.Length];
 
             for (int j = 0; j < indexes.Length-2; j++) {
-                var max = playbackEnd;
-                var i2 = 0;
+                var earliest = playbackEnd;
+                var horseIndex = 0;
                 foreach (var horse in loadedRace.horses) {
                     try {
                         // The earliest crossing of segment j is kept; if none is earlier than
                         // playbackEnd, index 0 is used.
-                        if (horse.interTimes.Count > j && horse.interTimes[j].stamp < max ) {
-                            max = horse.interTimes[j].stamp;
-                            indexes[j] = i2;
+                        if (horse.interTimes.Count > j && horse.interTimes[j].stamp < earliest ) {
+                            earliest = horse.interTimes[j].stamp;
+                            indexes[j] = horseIndex;
                         }
                     }
                     catch {
                         
                     }
-                    i2++;
+                    horseIndex++;
 
                 }
                 returnArray[j] = ReplayPos(loadedRace.horses[indexes[j]].interTimes[j].stamp);
