@@ -457,10 +457,10 @@ namespace TALVAVEX.Playback
             // First guess assumes samples are evenly spaced in time: elapsed / total span * count.
             // For example, 5 s into a 10 s recording of 100 samples gives 50. A local scan then
             // fixes the guess.
-            int index = (int)(ticks * (long)positionData.Count / deltaTicks);
+            int index = (int)(ticks * positionData.Count / deltaTicks);
             if (index > positionData.Count - 1)
             {
-                index = (int)positionData.Count - 1;
+                index = positionData.Count - 1;
             }
             if (index < 0)
             {
@@ -515,7 +515,7 @@ namespace TALVAVEX.Playback
                 return -1;
             }
 
-            int index = (int)(ticks * (long)positionData.Count / deltaTicks);
+            int index = (int)(ticks * positionData.Count / deltaTicks);
             // Within about one second (1e7 ticks) of the previous query, the search starts from
             // the last index found and not from the estimate.
             if (Mathf.Abs((ticks - fi_lastTicks)) < 1.00001e7f)
@@ -525,7 +525,7 @@ namespace TALVAVEX.Playback
             fi_lastTicks = ticks;
             if (index >= positionData.Count)
             {
-                index = (int)positionData.Count - 1;
+                index = positionData.Count - 1;
             }
             if (index < 0)
             {
