@@ -140,7 +140,7 @@ namespace TALVAVEX.Playback
                 if (altStartPosition != -1 * Vector3.one)
                 {
                     Vector3 outputDir = (start_plus_posData.data.position - altStartPosition).normalized;
-                    // Reads startPlusIndex + 1, and line 822 reads startIndex + 50, so enough
+                    // Reads startPlusIndex + 1, and a line below reads startIndex + 50, so enough
                     // samples must exist past both.
                     float normalDist = Vector3.Distance(positionData[startPlusIndex].data.position, positionData[startPlusIndex + 1].data.position);
 
