@@ -340,11 +340,10 @@ namespace TALVAVEX.Playback {
         public static Orientation GetPosition(HRHorse horse, TimeSpan stamp) {
             //Get Position in Global Coordinate System;
             var state = horse.info.state;
-            var pdc = horse.positionData.Count;
             // A runner that did not start is left out when its info state, first sample or last
             // sample is marked "DNS", or when it is not in the normal state; it is then parked out
             // of sight.
-            if (pdc > 0 && state != "DNS" && horse.positionData[horse.positionData.Count - 1].data.state.ToUpper().Contains("DNS") == false
+            if (horse.positionData.Count > 0 && state != "DNS" && horse.positionData[horse.positionData.Count - 1].data.state.ToUpper().Contains("DNS") == false
             && horse.positionData[0].data.state.ToUpper().Contains("DNS") == false
             && state.Contains("DNS") == false && horse.state == HRHorse.HorseState.ACK) {  
                 Vector3 position = horse.GetPosition(stamp);
@@ -428,13 +427,13 @@ namespace TALVAVEX.Playback {
             _ticks = 0;
         }
 
-        public static float ReplayPos(DateTime xSpan) {
-            var aSpan = xSpan - playbackBegin;
-            var bSpan = playbackEnd - playbackBegin;
+        public static float ReplayPos(DateTime stamp) {
+            var elapsed = stamp - playbackBegin;
+            var length = playbackEnd - playbackBegin;
 
             // Fraction of the replay window, 0 at the start and 1 at the end; a stamp halfway
             // between gives 0.5.
-            return (float) aSpan.Ticks / (float) bSpan.Ticks;
+            return (float) elapsed.Ticks / (float) length.Ticks;
         }
 
         /// <summary>
@@ -453,21 +452,21 @@ namespace TALVAVEX.Playback {
             float[] returnArray = new float[indexes.Length];
 
             for (int j = 0; j < indexes.Length-2; j++) {
-                var max = playbackEnd;
-                var i2 = 0;
+                var earliest = playbackEnd;
+                var horseIndex = 0;
                 foreach (var horse in loadedRace.horses) {
                     try {
                         // The earliest crossing of segment j is kept; if none is earlier than
                         // playbackEnd, index 0 is used.
-                        if (horse.interTimes.Count > j && horse.interTimes[j].stamp < max ) {
-                            max = horse.interTimes[j].stamp;
-                            indexes[j] = i2;
+                        if (horse.interTimes.Count > j && horse.interTimes[j].stamp < earliest ) {
+                            earliest = horse.interTimes[j].stamp;
+                            indexes[j] = horseIndex;
                         }
                     }
                     catch {
                         
                     }
-                    i2++;
+                    horseIndex++;
 
                 }
                 returnArray[j] = ReplayPos(loadedRace.horses[indexes[j]].interTimes[j].stamp);
