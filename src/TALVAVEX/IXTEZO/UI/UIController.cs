@@ -309,8 +309,8 @@ using UnityEngine.SceneManagement;
                     if (horse.state == HRHorse.HorseState.DNT)
                         horse.info.name = "DNT - " + horse.info.name;
                 }
-                int count1 = 0;
-                HRHorse hrHorse1 = (HRHorse) null;
+                int headerCount = 0;
+                HRHorse headerHorse = (HRHorse) null;
                 this.starterList.SetSize(horseSortByDraw.Count);
                 this.leftArea.SetSize(horseSortByDraw.Count);
                 for (int index = 0; index < horseSortByDraw.Count; ++index)
@@ -343,81 +343,81 @@ using UnityEngine.SceneManagement;
                             current.info.name = current.info.name.Replace("DNT - ", string.Empty);
                     }
                 }
-                for (int index1 = 0; index1 < list.Count; ++index1)
+                for (int finishIndex = 0; finishIndex < list.Count; ++finishIndex)
                 {
-                    HRHorse hrHorse2 = list[index1];
-                    float num1 = 0.0f;
+                    HRHorse hrHorse = list[finishIndex];
+                    float maxSpeed = 0.0f;
                     // Both this loop and the fastest-section loop start at 1, so the first entry
                     // never counts toward top speed or best section.
-                    for (int index2 = 1; index2 < hrHorse2.interTimes.Count; ++index2)
+                    for (int interIndex = 1; interIndex < hrHorse.interTimes.Count; ++interIndex)
                     {
-                        if (hrHorse2.interTimes[index2].topSpeed > (double) num1)
-                            num1 = (float) hrHorse2.interTimes[index2].topSpeed;
+                        if (hrHorse.interTimes[interIndex].topSpeed > (double) maxSpeed)
+                            maxSpeed = (float) hrHorse.interTimes[interIndex].topSpeed;
                     }
                     // topSpeed is in m/s, and multiplying by 3.6 gives km/h. For example, 16.5 m/s
                     // shows as 59.4.
-                    float num2 = num1 * 3.6f;
+                    float maxSpeedKmh = maxSpeed * 3.6f;
                     // One day serves as the starting minimum. If a horse has no entries beyond the
                     // first, it stays one day, and the printed fields (minutes, seconds,
                     // hundredths) all read zero.
-                    TimeSpan timeSpan1 = TimeSpan.FromDays(1.0);
-                    for (int index2 = 1; index2 < hrHorse2.interTimes.Count; ++index2)
+                    TimeSpan fastestSection = TimeSpan.FromDays(1.0);
+                    for (int interIndex = 1; interIndex < hrHorse.interTimes.Count; ++interIndex)
                     {
-                        if (hrHorse2.interTimes[index2].sectionTime < timeSpan1)
-                            timeSpan1 = hrHorse2.interTimes[index2].sectionTime;
+                        if (hrHorse.interTimes[interIndex].sectionTime < fastestSection)
+                            fastestSection = hrHorse.interTimes[interIndex].sectionTime;
                     }
-                    long num3 = 0;
-                    bool flag = false;
+                    long lastSectionsTicks = 0;
+                    bool anyInvalid = false;
                     // This sums the last three sections, or all of them when there are fewer. One
                     // invalid section turns the whole figure into dashes. For example, 11.20 +
                     // 11.50 + 12.05 shows as 0:34.75.
-                    for (int index2 = 0; index2 < Mathf.Min(hrHorse2.interTimes.Count, 3); ++index2)
+                    for (int fromLast = 0; fromLast < Mathf.Min(hrHorse.interTimes.Count, 3); ++fromLast)
                     {
-                        if (!hrHorse2.interTimes[hrHorse2.interTimes.Count - (1 + index2)].isValid)
-                            flag = true;
-                        num3 += hrHorse2.interTimes[hrHorse2.interTimes.Count - (1 + index2)].sectionTime.Ticks;
+                        if (!hrHorse.interTimes[hrHorse.interTimes.Count - (1 + fromLast)].isValid)
+                            anyInvalid = true;
+                        lastSectionsTicks += hrHorse.interTimes[hrHorse.interTimes.Count - (1 + fromLast)].sectionTime.Ticks;
                     }
-                    TimeSpan timeSpan2 = new TimeSpan(num3);
+                    TimeSpan lastSections = new TimeSpan(lastSectionsTicks);
                     // A positive finalRank overrides the finish-order position.
-                    int num4 = index1 + 1;
-                    if (hrHorse2.finalRank > 0)
-                        num4 = hrHorse2.finalRank;
-                    string str3 = string.Empty + num4;
-                    if (hrHorse2.state == HRHorse.HorseState.DNF)
-                        str3 = "DNF";
-                    if (hrHorse2.state == HRHorse.HorseState.DNT)
-                        str3 = "DNT";
-                    string str4 = "---------";
-                    if (!flag)
-                        str4 = timeSpan2.Minutes.ToString("0") + ":" + timeSpan2.Seconds.ToString("00") + "." + (timeSpan2.Milliseconds / 10).ToString("00");
-                    this.finishList.AddHorse(string.Empty + str3, string.Empty + hrHorse2.info.drawNumber, hrHorse2.info.name.ToUpper(), string.Empty + hrHorse2.info.lane, num2.ToString("0.0"), string.Empty + timeSpan1.Minutes.ToString("0") + ":" + timeSpan1.Seconds.ToString("00") + "." + (object) (timeSpan1.Milliseconds / 10).ToString("00"), string.Empty + str4, string.Empty + hrHorse2.distanceTraveled.ToString("0.0"));
+                    int rank = finishIndex + 1;
+                    if (hrHorse.finalRank > 0)
+                        rank = hrHorse.finalRank;
+                    string rankText = string.Empty + rank;
+                    if (hrHorse.state == HRHorse.HorseState.DNF)
+                        rankText = "DNF";
+                    if (hrHorse.state == HRHorse.HorseState.DNT)
+                        rankText = "DNT";
+                    string lastSectionsText = "---------";
+                    if (!anyInvalid)
+                        lastSectionsText = lastSections.Minutes.ToString("0") + ":" + lastSections.Seconds.ToString("00") + "." + (lastSections.Milliseconds / 10).ToString("00");
+                    this.finishList.AddHorse(string.Empty + rankText, string.Empty + hrHorse.info.drawNumber, hrHorse.info.name.ToUpper(), string.Empty + hrHorse.info.lane, maxSpeedKmh.ToString("0.0"), string.Empty + fastestSection.Minutes.ToString("0") + ":" + fastestSection.Seconds.ToString("00") + "." + (object) (fastestSection.Milliseconds / 10).ToString("00"), string.Empty + lastSectionsText, string.Empty + hrHorse.distanceTraveled.ToString("0.0"));
                     // The horse with the most intermediate entries supplies the column headers. A
                     // strict comparison keeps the first horse in finish order when counts tie.
-                    if (hrHorse2.interTimes.Count > count1)
+                    if (hrHorse.interTimes.Count > headerCount)
                     {
-                        count1 = hrHorse2.interTimes.Count;
-                        hrHorse1 = hrHorse2;
+                        headerCount = hrHorse.interTimes.Count;
+                        headerHorse = hrHorse;
                     }
                 }
-                // With an empty list count1 stays 0, so hrHorse1 is never read while null.
-                for (int index = 0; index < count1; ++index)
+                // With an empty list headerCount stays 0, so headerHorse is never read while null.
+                for (int index = 0; index < headerCount; ++index)
                 {
                     if (index == 0)
-                        this.finishList.segmentScroll.AddSegment("Start to\n" + hrHorse1.interTimes[index].segmentName);
+                        this.finishList.segmentScroll.AddSegment("Start to\n" + headerHorse.interTimes[index].segmentName);
                     else
-                        this.finishList.segmentScroll.AddSegment(hrHorse1.interTimes[index - 1].segmentName + " to\n" + hrHorse1.interTimes[index].segmentName);
-                    for (int index1 = 0; index1 < this.finishList.horses.Count; ++index1)
+                        this.finishList.segmentScroll.AddSegment(headerHorse.interTimes[index - 1].segmentName + " to\n" + headerHorse.interTimes[index].segmentName);
+                    for (int row = 0; row < this.finishList.horses.Count; ++row)
                     {
                         // The row index here comes from list, which works only because finish rows
                         // were added in list order. Horses with no entry for this column, an
                         // invalid entry, or a DNT/DNF state get dashes.
-                        if (list[index1].interTimes.Count > index && list[index1].interTimes[index].isValid && (list[index1].state != HRHorse.HorseState.DNT && list[index1].state != HRHorse.HorseState.DNF))
+                        if (list[row].interTimes.Count > index && list[row].interTimes[index].isValid && (list[row].state != HRHorse.HorseState.DNT && list[row].state != HRHorse.HorseState.DNF))
                         {
-                            IntermediateTime interTime = list[index1].interTimes[index];
-                            this.finishList.horses[index1].AddSegment(string.Empty + interTime.intermediateTime.Minutes.ToString("0") + ":" + interTime.intermediateTime.Seconds.ToString("00") + "." + (object) (interTime.intermediateTime.Milliseconds / 10).ToString("00") + " [" + interTime.rank + "]", "(" + interTime.sectionTime.Minutes.ToString("0") + ":" + interTime.sectionTime.Seconds.ToString("00") + "." + (object) (interTime.sectionTime.Milliseconds / 10).ToString("00") + ")");
+                            IntermediateTime interTime = list[row].interTimes[index];
+                            this.finishList.horses[row].AddSegment(string.Empty + interTime.intermediateTime.Minutes.ToString("0") + ":" + interTime.intermediateTime.Seconds.ToString("00") + "." + (object) (interTime.intermediateTime.Milliseconds / 10).ToString("00") + " [" + interTime.rank + "]", "(" + interTime.sectionTime.Minutes.ToString("0") + ":" + interTime.sectionTime.Seconds.ToString("00") + "." + (object) (interTime.sectionTime.Milliseconds / 10).ToString("00") + ")");
                         }
                         else
-                            this.finishList.horses[index1].AddSegment("---------", "---------");
+                            this.finishList.horses[row].AddSegment("---------", "---------");
                     }
                 }
                 // This scrolls both lists to the top after filling them.
