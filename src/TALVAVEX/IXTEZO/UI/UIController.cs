@@ -61,12 +61,12 @@ using UnityEngine.SceneManagement;
 
             public void ChangeTargetValue()
             {
-                float num = (float) (PlaybackController.INSTANCE.horses.Count - 1);
+                float lastIndex = (float) (PlaybackController.INSTANCE.horses.Count - 1);
                 TargetController component = FindObjectOfType<TargetController>();
                 component.targetSlider = this.targetSlider.value;
                 // The slider fraction is mapped back to a horse index. With 8 horses a value of
                 // 0.5 gives 3.5, and Mathf.RoundToInt rounds that half to the even number, 4.
-                int n = Mathf.RoundToInt(num * component.targetSlider);
+                int n = Mathf.RoundToInt(lastIndex * component.targetSlider);
                 if (n == component.targetIndex)
                     return;
                 component.targetIndex = n;
@@ -279,17 +279,17 @@ using UnityEngine.SceneManagement;
                 // user begins.
                 PlaybackController.SetReplaySpeed(0);
                 PlaybackController.SetCameraDistanceFactor(0.5f);
-                foreach (float num in PlaybackController.replayInterStamps)
-                    this.timeline.AddSegment(num, string.Empty + num);
+                foreach (float stamp in PlaybackController.replayInterStamps)
+                    this.timeline.AddSegment(stamp, string.Empty + stamp);
                 this.venue.text = PlaybackController.loadedEvent.venue.name + " " + PlaybackController.loadedEvent.info.date.ToString("dd/MM/yyyy");
-                string str1 = " - ";
-                string str2 = " - ";
+                string condition = " - ";
+                string rail = " - ";
                 // " - " stays when condition or rail is empty.
                 if (PlaybackController.loadedRace.condition != string.Empty)
-                    str1 = PlaybackController.loadedRace.condition;
+                    condition = PlaybackController.loadedRace.condition;
                 if (PlaybackController.loadedRace.rail != string.Empty)
-                    str2 = PlaybackController.loadedRace.rail;
-                this.trackinfo.text = "Track: " + str1 + " Rail: " + str2;
+                    rail = PlaybackController.loadedRace.rail;
+                this.trackinfo.text = "Track: " + condition + " Rail: " + rail;
                 this.raceinfo.text = "Race " + (object) PlaybackController.loadedRace.raceIndex + " | " + PlaybackController.loadedRace.info.name + " | " + PlaybackController.loadedRace.info.length;
                 this.starterList.title.text = PlaybackController.loadedRace.info.name + " " + PlaybackController.loadedEvent.info.date.ToString("dd/MM/yyyy") + " " + PlaybackController.loadedEvent.venue.name;
                 // This list is in official finish order. Finish rows are added in this same order,
