@@ -530,50 +530,50 @@ using UnityEngine.SceneManagement;
                     // Active silks are packed left to right, 40 units apart, and dismissed horses
                     // are appended after them. With 3 active silks the first dismissed one sits at
                     // 120.
-                    int num = 0;
+                    int silkSlot = 0;
                     foreach (Silk silk in this.silkList.silks)
                     {
                         if (silk.gameObject.activeSelf)
                         {
-                            ((RectTransform) silk.transform).anchoredPosition = new Vector2((float) (num * 40), 0.0f);
-                            ++num;
+                            ((RectTransform) silk.transform).anchoredPosition = new Vector2((float) (silkSlot * 40), 0.0f);
+                            ++silkSlot;
                         }
                     }
                     foreach (HRHorse dismissedHorse in PlaybackController.currentStats.dismissedHorses)
                     {
                         dismissedHorse.SILK_BUTTON.gameObject.SetActive(true);
                         dismissedHorse.SILK_BUTTON.SetRank(-1);
-                        ((RectTransform) dismissedHorse.SILK_BUTTON.transform).anchoredPosition = new Vector2((float) (num * 40), 0.0f);
-                        ++num;
+                        ((RectTransform) dismissedHorse.SILK_BUTTON.transform).anchoredPosition = new Vector2((float) (silkSlot * 40), 0.0f);
+                        ++silkSlot;
                     }
 
                     // The label reads "previous point - current point" for the leader of the last
                     // segment. On the first segment it reads "Start - X".
-                    string endText = "Start";
-                    string startText = string.Empty;
+                    string previousPoint = "Start";
+                    string currentPoint = string.Empty;
                     this.rightArea.displaySection.text = string.Empty;
                     if (PlaybackController.currentStats.horsesByLastSegment.Count > 0 && PlaybackController.currentStats.horsesByLastSegment[0].last_interData != null)
                     {
-                        startText = PlaybackController.currentStats.horsesByLastSegment[0].last_interData.segmentName;
+                        currentPoint = PlaybackController.currentStats.horsesByLastSegment[0].last_interData.segmentName;
                         int index = PlaybackController.currentStats.horsesByLastSegment[0].interTimes.IndexOf(PlaybackController.currentStats.horsesByLastSegment[0].last_interData);
                         if (index > 0)
-                            endText = PlaybackController.currentStats.horsesByLastSegment[0].interTimes[index - 1].segmentName;
-                        this.rightArea.displaySection.text = endText + " - " + startText;
+                            previousPoint = PlaybackController.currentStats.horsesByLastSegment[0].interTimes[index - 1].segmentName;
+                        this.rightArea.displaySection.text = previousPoint + " - " + currentPoint;
                     }
                     else
                         this.rightArea.displaySection.text = string.Empty;
                     foreach (StandingContainer standingContainer in this.rightArea.horses)
                         standingContainer.gameObject.SetActive(false);
-                    for (int index1 = 0; index1 < PlaybackController.currentStats.horsesByLastSegment.Count; ++index1)
+                    for (int index = 0; index < PlaybackController.currentStats.horsesByLastSegment.Count; ++index)
                     {
-                        HRHorse hrHorse = PlaybackController.currentStats.horsesByLastSegment[index1];
-                        StandingContainer rightStanding = PlaybackController.currentStats.horsesByLastSegment[index1].RIGHT_STANDING;
+                        HRHorse hrHorse = PlaybackController.currentStats.horsesByLastSegment[index];
+                        StandingContainer rightStanding = PlaybackController.currentStats.horsesByLastSegment[index].RIGHT_STANDING;
                         // Horses without a right-hand standing row are skipped.
                         if ((UnityEngine.Object) rightStanding != (UnityEngine.Object) null)
                         {
                             try
                             {
-                                string str = "-------";
+                                string valueText = "-------";
                                 rightStanding.value.color = Color.grey;
                                 int interIndex = hrHorse.GetInterIndex(new TimeSpan(PlaybackController.ticks));
                                 // A value shows in white only when this horse's current
@@ -591,22 +591,22 @@ using UnityEngine.SceneManagement;
                                                 // Substring(0, 2) of the three-digit milliseconds
                                                 // gives truncated hundredths. For example, 347
                                                 // becomes "34".
-                                                str = string.Empty + intermediateTime.Minutes.ToString("0") + ":" + intermediateTime.Seconds.ToString("00") + "." + intermediateTime.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
+                                                valueText = string.Empty + intermediateTime.Minutes.ToString("0") + ":" + intermediateTime.Seconds.ToString("00") + "." + intermediateTime.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
                                                 break;
                                             case RightArea.Mode.Section:
                                                 TimeSpan sectionTime = hrHorse.interTimes[interIndex].sectionTime;
                                                 // Section mode prints only the Seconds and
                                                 // Milliseconds components, without minutes.
-                                                str = string.Empty + Mathf.Abs(sectionTime.Seconds).ToString() + "." + (object) Mathf.Abs(sectionTime.Milliseconds).ToString("000").Substring(0, 2) + string.Empty;
+                                                valueText = string.Empty + Mathf.Abs(sectionTime.Seconds).ToString() + "." + (object) Mathf.Abs(sectionTime.Milliseconds).ToString("000").Substring(0, 2) + string.Empty;
                                                 break;
                                         }
                                     }
                                 }
-                                rightStanding.value.text = str;
+                                rightStanding.value.text = valueText;
                                 rightStanding.gameObject.SetActive(true);
-                                ((RectTransform) rightStanding.transform).anchoredPosition = new Vector2(0.0f, (float) (-15 + index1 * -25));
+                                ((RectTransform) rightStanding.transform).anchoredPosition = new Vector2(0.0f, (float) (-15 + index * -25));
                                 if (PlaybackController.loadedRace.didTrack)
-                                    rightStanding.position.text = string.Empty + (index1 + 1) + ".";
+                                    rightStanding.position.text = string.Empty + (index + 1) + ".";
                                 else
                                     rightStanding.position.text = string.Empty;
                             }
@@ -626,37 +626,37 @@ using UnityEngine.SceneManagement;
                             hrHorse.BUBBLE.lastCaption.text = string.Empty;
                             hrHorse.BUBBLE.lastValue.text = string.Empty;
                             int interIndex = hrHorse.GetInterIndex(new TimeSpan(PlaybackController.ticks));
-                            string str1 = "Start";
-                            string str2 = "Start";
+                            string lastFrom = "Start";
+                            string last2From = "Start";
                             // The empty defaults cover horses with no intermediate yet. The
                             // captions then stay blank and the labels fall back to "Start".
-                            IntermediateTime intermediateTime1 = new IntermediateTime();
-                            IntermediateTime intermediateTime2 = new IntermediateTime();
+                            IntermediateTime lastInter = new IntermediateTime();
+                            IntermediateTime last2Inter = new IntermediateTime();
                             if (interIndex > 0)
-                                intermediateTime2 = hrHorse.interTimes[interIndex - 1];
+                                last2Inter = hrHorse.interTimes[interIndex - 1];
                             if (interIndex >= 0)
-                                intermediateTime1 = hrHorse.interTimes[interIndex];
+                                lastInter = hrHorse.interTimes[interIndex];
                             if (interIndex > 0)
-                                str1 = hrHorse.interTimes[interIndex - 1].segmentName.Replace("m", string.Empty);
+                                lastFrom = hrHorse.interTimes[interIndex - 1].segmentName.Replace("m", string.Empty);
                             if (interIndex > 1)
-                                str2 = hrHorse.interTimes[interIndex - 2].segmentName.Replace("m", string.Empty);
+                                last2From = hrHorse.interTimes[interIndex - 2].segmentName.Replace("m", string.Empty);
                             hrHorse.BUBBLE.speedValue.text = ((double) hrHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0");
                             // Like the left area, the gap is measured from the current leader.
                             hrHorse.BUBBLE.behindValue.text = Mathf.Abs((float) (PlaybackController.currentStats.horsesByRank[0].last_Interval_posData.data.distanceToFinish - hrHorse.last_Interval_posData.data.distanceToFinish)).ToString("###0.0");
                             TimeSpan timeSpan;
                             if (interIndex >= 0)
                             {
-                                timeSpan = intermediateTime1.sectionTime;
-                                string str3 = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
-                                hrHorse.BUBBLE.lastCaption.text = str1 + " - " + intermediateTime1.segmentName.Replace("m", string.Empty) + ":";
-                                hrHorse.BUBBLE.lastValue.text = str3;
+                                timeSpan = lastInter.sectionTime;
+                                string sectionText = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
+                                hrHorse.BUBBLE.lastCaption.text = lastFrom + " - " + lastInter.segmentName.Replace("m", string.Empty) + ":";
+                                hrHorse.BUBBLE.lastValue.text = sectionText;
                             }
                             if (interIndex > 0)
                             {
-                                timeSpan = intermediateTime2.sectionTime;
-                                string str3 = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
-                                hrHorse.BUBBLE.last2Caption.text = str2 + " - " + intermediateTime2.segmentName.Replace("m", string.Empty) + ":";
-                                hrHorse.BUBBLE.last2Value.text = str3;
+                                timeSpan = last2Inter.sectionTime;
+                                string sectionText = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
+                                hrHorse.BUBBLE.last2Caption.text = last2From + " - " + last2Inter.segmentName.Replace("m", string.Empty) + ":";
+                                hrHorse.BUBBLE.last2Value.text = sectionText;
                             }
                         }
                         catch (Exception ex)
@@ -667,17 +667,17 @@ using UnityEngine.SceneManagement;
                     this.LAST_UPDATE = DateTime.Now;
                 }
                 RaceState raceState = PlaybackController.currentStats.raceState;
-                TimeSpan timeSpan1 = raceState.rnTime;
-                TimeSpan timeSpan2 = PlaybackController.playbackTimeSpan;
+                TimeSpan raceTime = raceState.rnTime;
+                TimeSpan playbackTime = PlaybackController.playbackTimeSpan;
                 // The fraction shown on the clock comes from the milliseconds of playback time
                 // minus race time. Abs keeps negative gaps before the start printable.
-                int num1 = (timeSpan2 - timeSpan1).Milliseconds;
+                int fractionMillis = (playbackTime - raceTime).Milliseconds;
                 // Hundredths appear only in states containing R. Other states show minutes and
                 // seconds only.
                 if (raceState.state.Contains("R"))
-                    this.clock.text = string.Empty + timeSpan1.Minutes.ToString("00") + ":" + Mathf.Abs(timeSpan1.Seconds).ToString("00") + "." + Mathf.Abs(num1).ToString("000").Substring(0, 2);
+                    this.clock.text = string.Empty + raceTime.Minutes.ToString("00") + ":" + Mathf.Abs(raceTime.Seconds).ToString("00") + "." + Mathf.Abs(fractionMillis).ToString("000").Substring(0, 2);
                 else
-                    this.clock.text = string.Empty + timeSpan1.Minutes.ToString("00") + ":" + Mathf.Abs(timeSpan1.Seconds).ToString("00");
+                    this.clock.text = string.Empty + raceTime.Minutes.ToString("00") + ":" + Mathf.Abs(raceTime.Seconds).ToString("00");
                 // This is the inverse of ScrollValueChange and runs every frame, so the two
                 // formulas must stay in step or the slider will fight the playback position.
                 this.scrollBar.value = (float) ((double) PlaybackController.ticks / (PlaybackController.playbackEnd - PlaybackController.playbackBegin).Ticks);
