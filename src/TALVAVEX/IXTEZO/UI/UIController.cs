@@ -55,13 +55,13 @@ using UnityEngine.SceneManagement;
             {
                 // One step moves the slider by one horse index on its 0..1 range. With 8 horses a
                 // step is 1/7, about 0.143, so seven steps cross the whole field.
-                this.targetSlider.value += (float) value / (float) (PlaybackController.INSTANCE.horses.Count - 1);
+                this.targetSlider.value += (float) value / (PlaybackController.INSTANCE.horses.Count - 1);
                 this.ChangeTargetValue();
             }
 
             public void ChangeTargetValue()
             {
-                float lastIndex = (float) (PlaybackController.INSTANCE.horses.Count - 1);
+                float lastIndex = PlaybackController.INSTANCE.horses.Count - 1;
                 TargetController component = FindObjectOfType<TargetController>();
                 component.targetSlider = this.targetSlider.value;
                 // The slider fraction is mapped back to a horse index. With 8 horses a value of
@@ -210,7 +210,7 @@ using UnityEngine.SceneManagement;
                 }
                 // The camera is snapped into place only while time is stopped. With time running
                 // it is left to move on its own.
-                if ((double) Time.timeScale != 0.0)
+                if (Time.timeScale != 0.0)
                     return;
                 PlaybackController.INSTANCE.perCamera.ForcePosition();
             }
@@ -234,7 +234,7 @@ using UnityEngine.SceneManagement;
                 PlaybackController.INSTANCE.perCamera.CustomTarget = PlaybackController.INSTANCE.perCamera.Target;
                 foreach (Horse horse in PlaybackController.INSTANCE.horses)
                     horse.showBlob = horse.showSilk;
-                if ((double) Time.timeScale != 0.0)
+                if (Time.timeScale != 0.0)
                     return;
                 PlaybackController.INSTANCE.perCamera.ForcePosition();
             }
@@ -265,7 +265,7 @@ using UnityEngine.SceneManagement;
                 }
                 PlaybackController.INSTANCE.perCamera.Mode = MovingCamera.PositionMode.FollowPosition;
                 PlaybackController.INSTANCE.perCamera.CustomTarget = PlaybackController.INSTANCE.perCamera.Target;
-                if ((double) Time.timeScale != 0.0)
+                if (Time.timeScale != 0.0)
                     return;
                 PlaybackController.INSTANCE.perCamera.ForcePosition();
             }
@@ -290,17 +290,17 @@ using UnityEngine.SceneManagement;
                 if (PlaybackController.loadedRace.rail != string.Empty)
                     rail = PlaybackController.loadedRace.rail;
                 this.trackinfo.text = "Track: " + condition + " Rail: " + rail;
-                this.raceinfo.text = "Race " + (object) PlaybackController.loadedRace.raceIndex + " | " + PlaybackController.loadedRace.info.name + " | " + PlaybackController.loadedRace.info.length;
+                this.raceinfo.text = "Race " + PlaybackController.loadedRace.raceIndex + " | " + PlaybackController.loadedRace.info.name + " | " + PlaybackController.loadedRace.info.length;
                 this.starterList.title.text = PlaybackController.loadedRace.info.name + " " + PlaybackController.loadedEvent.info.date.ToString("dd/MM/yyyy") + " " + PlaybackController.loadedEvent.venue.name;
                 // This list is in official finish order. Finish rows are added in this same order,
                 // so list[i] and finishList.horses[i] refer to the same horse later on.
-                List<HRHorse> list = Enumerable.ToList<HRHorse>((IEnumerable<HRHorse>) PlaybackController.loadedRace.HorseSortByOfficialFinishTime(true));
-                Debug.LogError((object) "UIController.Start: Horses List");
+                List<HRHorse> list = Enumerable.ToList<HRHorse>(PlaybackController.loadedRace.HorseSortByOfficialFinishTime(true));
+                Debug.LogError("UIController.Start: Horses List");
                 for (int i = 0; i < list.Count; i++)
                 {
-                    Debug.LogError((object) ("UIController.Start: " + list[i].info.name));
+                    Debug.LogError("UIController.Start: " + list[i].info.name);
                 }
-                List<HRHorse> horseSortByDraw = Enumerable.ToList<HRHorse>(Enumerable.OrderBy<HRHorse, int>(list, (Func<HRHorse, int>) (o => o.info.drawNumber)));
+                List<HRHorse> horseSortByDraw = Enumerable.ToList<HRHorse>(Enumerable.OrderBy<HRHorse, int>(list, o => o.info.drawNumber));
                 foreach (HRHorse horse in horseSortByDraw)
                 {
                     // The DNT prefix lives only while the starter, standing and silk rows below
@@ -310,7 +310,7 @@ using UnityEngine.SceneManagement;
                         horse.info.name = "DNT - " + horse.info.name;
                 }
                 int headerCount = 0;
-                HRHorse headerHorse = (HRHorse) null;
+                HRHorse headerHorse = null;
                 this.starterList.SetSize(horseSortByDraw.Count);
                 this.leftArea.SetSize(horseSortByDraw.Count);
                 for (int index = 0; index < horseSortByDraw.Count; ++index)
@@ -351,7 +351,7 @@ using UnityEngine.SceneManagement;
                     // never counts toward top speed or best section.
                     for (int interIndex = 1; interIndex < hrHorse.interTimes.Count; ++interIndex)
                     {
-                        if (hrHorse.interTimes[interIndex].topSpeed > (double) maxSpeed)
+                        if (hrHorse.interTimes[interIndex].topSpeed > maxSpeed)
                             maxSpeed = (float) hrHorse.interTimes[interIndex].topSpeed;
                     }
                     // topSpeed is in m/s, and multiplying by 3.6 gives km/h. For example, 16.5 m/s
@@ -390,7 +390,7 @@ using UnityEngine.SceneManagement;
                     string lastSectionsText = "---------";
                     if (!anyInvalid)
                         lastSectionsText = lastSections.Minutes.ToString("0") + ":" + lastSections.Seconds.ToString("00") + "." + (lastSections.Milliseconds / 10).ToString("00");
-                    this.finishList.AddHorse(string.Empty + rankText, string.Empty + hrHorse.info.drawNumber, hrHorse.info.name.ToUpper(), string.Empty + hrHorse.info.lane, maxSpeedKmh.ToString("0.0"), string.Empty + fastestSection.Minutes.ToString("0") + ":" + fastestSection.Seconds.ToString("00") + "." + (object) (fastestSection.Milliseconds / 10).ToString("00"), string.Empty + lastSectionsText, string.Empty + hrHorse.distanceTraveled.ToString("0.0"));
+                    this.finishList.AddHorse(string.Empty + rankText, string.Empty + hrHorse.info.drawNumber, hrHorse.info.name.ToUpper(), string.Empty + hrHorse.info.lane, maxSpeedKmh.ToString("0.0"), string.Empty + fastestSection.Minutes.ToString("0") + ":" + fastestSection.Seconds.ToString("00") + "." + (fastestSection.Milliseconds / 10).ToString("00"), string.Empty + lastSectionsText, string.Empty + hrHorse.distanceTraveled.ToString("0.0"));
                     // The horse with the most intermediate entries supplies the column headers. A
                     // strict comparison keeps the first horse in finish order when counts tie.
                     if (hrHorse.interTimes.Count > headerCount)
@@ -414,7 +414,7 @@ using UnityEngine.SceneManagement;
                         if (list[row].interTimes.Count > index && list[row].interTimes[index].isValid && (list[row].state != HRHorse.HorseState.DNT && list[row].state != HRHorse.HorseState.DNF))
                         {
                             IntermediateTime interTime = list[row].interTimes[index];
-                            this.finishList.horses[row].AddSegment(string.Empty + interTime.intermediateTime.Minutes.ToString("0") + ":" + interTime.intermediateTime.Seconds.ToString("00") + "." + (object) (interTime.intermediateTime.Milliseconds / 10).ToString("00") + " [" + interTime.rank + "]", "(" + interTime.sectionTime.Minutes.ToString("0") + ":" + interTime.sectionTime.Seconds.ToString("00") + "." + (object) (interTime.sectionTime.Milliseconds / 10).ToString("00") + ")");
+                            this.finishList.horses[row].AddSegment(string.Empty + interTime.intermediateTime.Minutes.ToString("0") + ":" + interTime.intermediateTime.Seconds.ToString("00") + "." + (interTime.intermediateTime.Milliseconds / 10).ToString("00") + " [" + interTime.rank + "]", "(" + interTime.sectionTime.Minutes.ToString("0") + ":" + interTime.sectionTime.Seconds.ToString("00") + "." + (interTime.sectionTime.Milliseconds / 10).ToString("00") + ")");
                         }
                         else
                             this.finishList.horses[row].AddSegment("---------", "---------");
@@ -466,7 +466,7 @@ using UnityEngine.SceneManagement;
                 // Lists refresh at most once per INTERVAL, so 0.2 s means about five times a
                 // second. LAST_UPDATE starts at DateTime.MinValue, so the first frame always
                 // refreshes.
-                if (LAST_UPDATE.AddSeconds((double) this.INTERVAL) < DateTime.Now)
+                if (LAST_UPDATE.AddSeconds(this.INTERVAL) < DateTime.Now)
                 {
                     this.leftArea.SetSize(PlaybackController.currentStats.horsesByRank.Count);
                     this.rightArea.SetSize(PlaybackController.currentStats.horsesByLastSegment.Count);
@@ -479,7 +479,7 @@ using UnityEngine.SceneManagement;
                         silk.gameObject.SetActive(false);
                     for (int index = 0; index < PlaybackController.currentStats.horsesByRank.Count; ++index)
                     {
-                        Debug.LogWarning((object) ("LEFT AREA: " + PlaybackController.currentStats.horsesByRank[index].info.name+" "+PlaybackController.currentStats.horsesByRank[index].state));
+                        Debug.LogWarning("LEFT AREA: " + PlaybackController.currentStats.horsesByRank[index].info.name+" "+PlaybackController.currentStats.horsesByRank[index].state);
                         // A failure for one horse is logged, and the remaining rows still update.
                         try
                         {
@@ -497,7 +497,7 @@ using UnityEngine.SceneManagement;
                                 PlaybackController.currentStats.horsesByRank[index].SILK_BUTTON.SetRank(-1);
                             StandingContainer leftStanding = PlaybackController.currentStats.horsesByRank[index].LEFT_STANDING;
                             leftStanding.gameObject.SetActive(true);
-                            ((RectTransform) leftStanding.transform).anchoredPosition = new Vector2(0.0f, (float) (-15 + index * -25));
+                            ((RectTransform) leftStanding.transform).anchoredPosition = new Vector2(0.0f, -15 + index * -25);
                             if (PlaybackController.loadedRace.didTrack)
                                 leftStanding.position.text = string.Empty + (index + 1) + ".";
                             else
@@ -510,7 +510,7 @@ using UnityEngine.SceneManagement;
                                     case LeftArea.Mode.Speed:
                                         // SoG is in m/s, and the factor of about 3.6 converts it
                                         // to km/h.
-                                        leftStanding.value.text = ((double) leftStanding.referenceHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0") + " km/h";
+                                        leftStanding.value.text = (leftStanding.referenceHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0") + " km/h";
                                         break;
                                     case LeftArea.Mode.ToGo:
                                         leftStanding.value.text = string.Empty + leftStanding.referenceHorse.last_Interval_posData.data.distanceToFinish.ToString("0.0") + " m";
@@ -523,7 +523,7 @@ using UnityEngine.SceneManagement;
                         }
                         catch (Exception ex)
                         {
-                            Debug.LogError((object) (PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString()));
+                            Debug.LogError(PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString());
                         }
                     }
 
@@ -535,7 +535,7 @@ using UnityEngine.SceneManagement;
                     {
                         if (silk.gameObject.activeSelf)
                         {
-                            ((RectTransform) silk.transform).anchoredPosition = new Vector2((float) (silkSlot * 40), 0.0f);
+                            ((RectTransform) silk.transform).anchoredPosition = new Vector2(silkSlot * 40, 0.0f);
                             ++silkSlot;
                         }
                     }
@@ -543,7 +543,7 @@ using UnityEngine.SceneManagement;
                     {
                         dismissedHorse.SILK_BUTTON.gameObject.SetActive(true);
                         dismissedHorse.SILK_BUTTON.SetRank(-1);
-                        ((RectTransform) dismissedHorse.SILK_BUTTON.transform).anchoredPosition = new Vector2((float) (silkSlot * 40), 0.0f);
+                        ((RectTransform) dismissedHorse.SILK_BUTTON.transform).anchoredPosition = new Vector2(silkSlot * 40, 0.0f);
                         ++silkSlot;
                     }
 
@@ -569,7 +569,7 @@ using UnityEngine.SceneManagement;
                         HRHorse hrHorse = PlaybackController.currentStats.horsesByLastSegment[index];
                         StandingContainer rightStanding = PlaybackController.currentStats.horsesByLastSegment[index].RIGHT_STANDING;
                         // Horses without a right-hand standing row are skipped.
-                        if ((UnityEngine.Object) rightStanding != (UnityEngine.Object) null)
+                        if (rightStanding != null)
                         {
                             try
                             {
@@ -597,14 +597,14 @@ using UnityEngine.SceneManagement;
                                                 TimeSpan sectionTime = hrHorse.interTimes[interIndex].sectionTime;
                                                 // Section mode prints only the Seconds and
                                                 // Milliseconds components, without minutes.
-                                                valueText = string.Empty + Mathf.Abs(sectionTime.Seconds).ToString() + "." + (object) Mathf.Abs(sectionTime.Milliseconds).ToString("000").Substring(0, 2) + string.Empty;
+                                                valueText = string.Empty + Mathf.Abs(sectionTime.Seconds).ToString() + "." + Mathf.Abs(sectionTime.Milliseconds).ToString("000").Substring(0, 2) + string.Empty;
                                                 break;
                                         }
                                     }
                                 }
                                 rightStanding.value.text = valueText;
                                 rightStanding.gameObject.SetActive(true);
-                                ((RectTransform) rightStanding.transform).anchoredPosition = new Vector2(0.0f, (float) (-15 + index * -25));
+                                ((RectTransform) rightStanding.transform).anchoredPosition = new Vector2(0.0f, -15 + index * -25);
                                 if (PlaybackController.loadedRace.didTrack)
                                     rightStanding.position.text = string.Empty + (index + 1) + ".";
                                 else
@@ -612,7 +612,7 @@ using UnityEngine.SceneManagement;
                             }
                             catch (Exception ex)
                             {
-                                Debug.LogError((object) (hrHorse.info.name + " " + ex.ToString()));
+                                Debug.LogError(hrHorse.info.name + " " + ex.ToString());
                             }
                         }
                     }
@@ -640,7 +640,7 @@ using UnityEngine.SceneManagement;
                                 lastFrom = hrHorse.interTimes[interIndex - 1].segmentName.Replace("m", string.Empty);
                             if (interIndex > 1)
                                 last2From = hrHorse.interTimes[interIndex - 2].segmentName.Replace("m", string.Empty);
-                            hrHorse.BUBBLE.speedValue.text = ((double) hrHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0");
+                            hrHorse.BUBBLE.speedValue.text = (hrHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0");
                             // Like the left area, the gap is measured from the current leader.
                             hrHorse.BUBBLE.behindValue.text = Mathf.Abs((float) (PlaybackController.currentStats.horsesByRank[0].last_Interval_posData.data.distanceToFinish - hrHorse.last_Interval_posData.data.distanceToFinish)).ToString("###0.0");
                             TimeSpan timeSpan;
@@ -661,7 +661,7 @@ using UnityEngine.SceneManagement;
                         }
                         catch (Exception ex)
                         {
-                            Debug.LogError((object) (PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString()));
+                            Debug.LogError(PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString());
                         }
                     }
                     this.LAST_UPDATE = DateTime.Now;
