@@ -85,11 +85,10 @@ using UnityEngine.SceneManagement;
 
             public void ScrollValueChange()
             {
-                float num = this.scrollBar.value;
                 // The slider value is a fraction of the whole playback span, and ticks is an
                 // offset from playbackBegin. For a 120 s replay, a value of 0.25 sets ticks to 30
                 // s.
-                PlaybackController.ticks = (long) ((PlaybackController.playbackEnd - PlaybackController.playbackBegin).Ticks * num);
+                PlaybackController.ticks = (long) ((PlaybackController.playbackEnd - PlaybackController.playbackBegin).Ticks * this.scrollBar.value);
             }
 
             public void PlayerButtonClick()
