@@ -26,7 +26,7 @@ namespace TALVAVEX.IXTEZO.UI{
 		/// gives zero and the modulo below throws.
 		/// </summary>
 		public void AddBubble(TALVAVEX.Playback.HRHorse horse) {
-			var width = (int)(this.container.rect.width / 100); // 100 is the odd width of the Data Bubble
+			var columns = (int)(this.container.rect.width / 100); // 100 is the odd width of the Data Bubble
 
 
 			var bubble = Instantiate(prefab);
@@ -42,7 +42,7 @@ namespace TALVAVEX.IXTEZO.UI{
 			bubble.transform.localScale = Vector3.one;
 			// The grid position comes from the count before adding. With 5 columns the 7th bubble
 			// (count 6) lands at (100, -100).
-			bubble.GetComponent<RectTransform >().anchoredPosition = new Vector2((bubbles.Count % width)*100, (-(bubbles.Count/width))*100);
+			bubble.GetComponent<RectTransform >().anchoredPosition = new Vector2((bubbles.Count % columns)*100, (-(bubbles.Count/columns))*100);
 			bubble.gameObject.SetActive(true);
 
 			this.bubbles.Add(bubble);
