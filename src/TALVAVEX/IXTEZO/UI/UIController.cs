@@ -55,18 +55,18 @@ using UnityEngine.SceneManagement;
             {
                 // One step moves the slider by one horse index on its 0..1 range. With 8 horses a
                 // step is 1/7, about 0.143, so seven steps cross the whole field.
-                this.targetSlider.value += (float) value / (float) (PlaybackController.INSTANCE.horses.Count - 1);
+                this.targetSlider.value += (float) value / (PlaybackController.INSTANCE.horses.Count - 1);
                 this.ChangeTargetValue();
             }
 
             public void ChangeTargetValue()
             {
-                float num = (float) (PlaybackController.INSTANCE.horses.Count - 1);
+                float lastIndex = PlaybackController.INSTANCE.horses.Count - 1;
                 TargetController component = FindObjectOfType<TargetController>();
                 component.targetSlider = this.targetSlider.value;
                 // The slider fraction is mapped back to a horse index. With 8 horses a value of
                 // 0.5 gives 3.5, and Mathf.RoundToInt rounds that half to the even number, 4.
-                int n = Mathf.RoundToInt(num * component.targetSlider);
+                int n = Mathf.RoundToInt(lastIndex * component.targetSlider);
                 if (n == component.targetIndex)
                     return;
                 component.targetIndex = n;
@@ -85,11 +85,10 @@ using UnityEngine.SceneManagement;
 
             public void ScrollValueChange()
             {
-                float num = this.scrollBar.value;
                 // The slider value is a fraction of the whole playback span, and ticks is an
                 // offset from playbackBegin. For a 120 s replay, a value of 0.25 sets ticks to 30
                 // s.
-                PlaybackController.ticks = (long) ((PlaybackController.playbackEnd - PlaybackController.playbackBegin).Ticks * num);
+                PlaybackController.ticks = (long) ((PlaybackController.playbackEnd - PlaybackController.playbackBegin).Ticks * this.scrollBar.value);
             }
 
             public void PlayerButtonClick()
@@ -210,7 +209,7 @@ using UnityEngine.SceneManagement;
                 }
                 // The camera is snapped into place only while time is stopped. With time running
                 // it is left to move on its own.
-                if ((double) Time.timeScale != 0.0)
+                if (Time.timeScale != 0.0)
                     return;
                 PlaybackController.INSTANCE.perCamera.ForcePosition();
             }
@@ -234,7 +233,7 @@ using UnityEngine.SceneManagement;
                 PlaybackController.INSTANCE.perCamera.CustomTarget = PlaybackController.INSTANCE.perCamera.Target;
                 foreach (Horse horse in PlaybackController.INSTANCE.horses)
                     horse.showBlob = horse.showSilk;
-                if ((double) Time.timeScale != 0.0)
+                if (Time.timeScale != 0.0)
                     return;
                 PlaybackController.INSTANCE.perCamera.ForcePosition();
             }
@@ -265,7 +264,7 @@ using UnityEngine.SceneManagement;
                 }
                 PlaybackController.INSTANCE.perCamera.Mode = MovingCamera.PositionMode.FollowPosition;
                 PlaybackController.INSTANCE.perCamera.CustomTarget = PlaybackController.INSTANCE.perCamera.Target;
-                if ((double) Time.timeScale != 0.0)
+                if (Time.timeScale != 0.0)
                     return;
                 PlaybackController.INSTANCE.perCamera.ForcePosition();
             }
@@ -279,28 +278,28 @@ using UnityEngine.SceneManagement;
                 // user begins.
                 PlaybackController.SetReplaySpeed(0);
                 PlaybackController.SetCameraDistanceFactor(0.5f);
-                foreach (float num in PlaybackController.replayInterStamps)
-                    this.timeline.AddSegment(num, string.Empty + num);
+                foreach (float stamp in PlaybackController.replayInterStamps)
+                    this.timeline.AddSegment(stamp, string.Empty + stamp);
                 this.venue.text = PlaybackController.loadedEvent.venue.name + " " + PlaybackController.loadedEvent.info.date.ToString("dd/MM/yyyy");
-                string str1 = " - ";
-                string str2 = " - ";
+                string condition = " - ";
+                string rail = " - ";
                 // " - " stays when condition or rail is empty.
                 if (PlaybackController.loadedRace.condition != string.Empty)
-                    str1 = PlaybackController.loadedRace.condition;
+                    condition = PlaybackController.loadedRace.condition;
                 if (PlaybackController.loadedRace.rail != string.Empty)
-                    str2 = PlaybackController.loadedRace.rail;
-                this.trackinfo.text = "Track: " + str1 + " Rail: " + str2;
-                this.raceinfo.text = "Race " + (object) PlaybackController.loadedRace.raceIndex + " | " + PlaybackController.loadedRace.info.name + " | " + PlaybackController.loadedRace.info.length;
+                    rail = PlaybackController.loadedRace.rail;
+                this.trackinfo.text = "Track: " + condition + " Rail: " + rail;
+                this.raceinfo.text = "Race " + PlaybackController.loadedRace.raceIndex + " | " + PlaybackController.loadedRace.info.name + " | " + PlaybackController.loadedRace.info.length;
                 this.starterList.title.text = PlaybackController.loadedRace.info.name + " " + PlaybackController.loadedEvent.info.date.ToString("dd/MM/yyyy") + " " + PlaybackController.loadedEvent.venue.name;
                 // This list is in official finish order. Finish rows are added in this same order,
                 // so list[i] and finishList.horses[i] refer to the same horse later on.
-                List<HRHorse> list = Enumerable.ToList<HRHorse>((IEnumerable<HRHorse>) PlaybackController.loadedRace.HorseSortByOfficialFinishTime(true));
-                Debug.LogError((object) "UIController.Start: Horses List");
+                List<HRHorse> list = Enumerable.ToList<HRHorse>(PlaybackController.loadedRace.HorseSortByOfficialFinishTime(true));
+                Debug.LogError("UIController.Start: Horses List");
                 for (int i = 0; i < list.Count; i++)
                 {
-                    Debug.LogError((object) ("UIController.Start: " + list[i].info.name));
+                    Debug.LogError("UIController.Start: " + list[i].info.name);
                 }
-                List<HRHorse> horseSortByDraw = Enumerable.ToList<HRHorse>(Enumerable.OrderBy<HRHorse, int>(list, (Func<HRHorse, int>) (o => o.info.drawNumber)));
+                List<HRHorse> horseSortByDraw = Enumerable.ToList<HRHorse>(Enumerable.OrderBy<HRHorse, int>(list, o => o.info.drawNumber));
                 foreach (HRHorse horse in horseSortByDraw)
                 {
                     // The DNT prefix lives only while the starter, standing and silk rows below
@@ -309,8 +308,8 @@ using UnityEngine.SceneManagement;
                     if (horse.state == HRHorse.HorseState.DNT)
                         horse.info.name = "DNT - " + horse.info.name;
                 }
-                int count1 = 0;
-                HRHorse hrHorse1 = (HRHorse) null;
+                int headerCount = 0;
+                HRHorse headerHorse = null;
                 this.starterList.SetSize(horseSortByDraw.Count);
                 this.leftArea.SetSize(horseSortByDraw.Count);
                 for (int index = 0; index < horseSortByDraw.Count; ++index)
@@ -343,81 +342,81 @@ using UnityEngine.SceneManagement;
                             current.info.name = current.info.name.Replace("DNT - ", string.Empty);
                     }
                 }
-                for (int index1 = 0; index1 < list.Count; ++index1)
+                for (int finishIndex = 0; finishIndex < list.Count; ++finishIndex)
                 {
-                    HRHorse hrHorse2 = list[index1];
-                    float num1 = 0.0f;
+                    HRHorse hrHorse = list[finishIndex];
+                    float maxSpeed = 0.0f;
                     // Both this loop and the fastest-section loop start at 1, so the first entry
                     // never counts toward top speed or best section.
-                    for (int index2 = 1; index2 < hrHorse2.interTimes.Count; ++index2)
+                    for (int interIndex = 1; interIndex < hrHorse.interTimes.Count; ++interIndex)
                     {
-                        if (hrHorse2.interTimes[index2].topSpeed > (double) num1)
-                            num1 = (float) hrHorse2.interTimes[index2].topSpeed;
+                        if (hrHorse.interTimes[interIndex].topSpeed > maxSpeed)
+                            maxSpeed = (float) hrHorse.interTimes[interIndex].topSpeed;
                     }
                     // topSpeed is in m/s, and multiplying by 3.6 gives km/h. For example, 16.5 m/s
                     // shows as 59.4.
-                    float num2 = num1 * 3.6f;
+                    float maxSpeedKmh = maxSpeed * 3.6f;
                     // One day serves as the starting minimum. If a horse has no entries beyond the
                     // first, it stays one day, and the printed fields (minutes, seconds,
                     // hundredths) all read zero.
-                    TimeSpan timeSpan1 = TimeSpan.FromDays(1.0);
-                    for (int index2 = 1; index2 < hrHorse2.interTimes.Count; ++index2)
+                    TimeSpan fastestSection = TimeSpan.FromDays(1.0);
+                    for (int interIndex = 1; interIndex < hrHorse.interTimes.Count; ++interIndex)
                     {
-                        if (hrHorse2.interTimes[index2].sectionTime < timeSpan1)
-                            timeSpan1 = hrHorse2.interTimes[index2].sectionTime;
+                        if (hrHorse.interTimes[interIndex].sectionTime < fastestSection)
+                            fastestSection = hrHorse.interTimes[interIndex].sectionTime;
                     }
-                    long num3 = 0;
-                    bool flag = false;
+                    long lastSectionsTicks = 0;
+                    bool anyInvalid = false;
                     // This sums the last three sections, or all of them when there are fewer. One
                     // invalid section turns the whole figure into dashes. For example, 11.20 +
                     // 11.50 + 12.05 shows as 0:34.75.
-                    for (int index2 = 0; index2 < Mathf.Min(hrHorse2.interTimes.Count, 3); ++index2)
+                    for (int fromLast = 0; fromLast < Mathf.Min(hrHorse.interTimes.Count, 3); ++fromLast)
                     {
-                        if (!hrHorse2.interTimes[hrHorse2.interTimes.Count - (1 + index2)].isValid)
-                            flag = true;
-                        num3 += hrHorse2.interTimes[hrHorse2.interTimes.Count - (1 + index2)].sectionTime.Ticks;
+                        if (!hrHorse.interTimes[hrHorse.interTimes.Count - (1 + fromLast)].isValid)
+                            anyInvalid = true;
+                        lastSectionsTicks += hrHorse.interTimes[hrHorse.interTimes.Count - (1 + fromLast)].sectionTime.Ticks;
                     }
-                    TimeSpan timeSpan2 = new TimeSpan(num3);
+                    TimeSpan lastSections = new TimeSpan(lastSectionsTicks);
                     // A positive finalRank overrides the finish-order position.
-                    int num4 = index1 + 1;
-                    if (hrHorse2.finalRank > 0)
-                        num4 = hrHorse2.finalRank;
-                    string str3 = string.Empty + num4;
-                    if (hrHorse2.state == HRHorse.HorseState.DNF)
-                        str3 = "DNF";
-                    if (hrHorse2.state == HRHorse.HorseState.DNT)
-                        str3 = "DNT";
-                    string str4 = "---------";
-                    if (!flag)
-                        str4 = timeSpan2.Minutes.ToString("0") + ":" + timeSpan2.Seconds.ToString("00") + "." + (timeSpan2.Milliseconds / 10).ToString("00");
-                    this.finishList.AddHorse(string.Empty + str3, string.Empty + hrHorse2.info.drawNumber, hrHorse2.info.name.ToUpper(), string.Empty + hrHorse2.info.lane, num2.ToString("0.0"), string.Empty + timeSpan1.Minutes.ToString("0") + ":" + timeSpan1.Seconds.ToString("00") + "." + (object) (timeSpan1.Milliseconds / 10).ToString("00"), string.Empty + str4, string.Empty + hrHorse2.distanceTraveled.ToString("0.0"));
+                    int rank = finishIndex + 1;
+                    if (hrHorse.finalRank > 0)
+                        rank = hrHorse.finalRank;
+                    string rankText = string.Empty + rank;
+                    if (hrHorse.state == HRHorse.HorseState.DNF)
+                        rankText = "DNF";
+                    if (hrHorse.state == HRHorse.HorseState.DNT)
+                        rankText = "DNT";
+                    string lastSectionsText = "---------";
+                    if (!anyInvalid)
+                        lastSectionsText = lastSections.Minutes.ToString("0") + ":" + lastSections.Seconds.ToString("00") + "." + (lastSections.Milliseconds / 10).ToString("00");
+                    this.finishList.AddHorse(string.Empty + rankText, string.Empty + hrHorse.info.drawNumber, hrHorse.info.name.ToUpper(), string.Empty + hrHorse.info.lane, maxSpeedKmh.ToString("0.0"), string.Empty + fastestSection.Minutes.ToString("0") + ":" + fastestSection.Seconds.ToString("00") + "." + (fastestSection.Milliseconds / 10).ToString("00"), string.Empty + lastSectionsText, string.Empty + hrHorse.distanceTraveled.ToString("0.0"));
                     // The horse with the most intermediate entries supplies the column headers. A
                     // strict comparison keeps the first horse in finish order when counts tie.
-                    if (hrHorse2.interTimes.Count > count1)
+                    if (hrHorse.interTimes.Count > headerCount)
                     {
-                        count1 = hrHorse2.interTimes.Count;
-                        hrHorse1 = hrHorse2;
+                        headerCount = hrHorse.interTimes.Count;
+                        headerHorse = hrHorse;
                     }
                 }
-                // With an empty list count1 stays 0, so hrHorse1 is never read while null.
-                for (int index = 0; index < count1; ++index)
+                // With an empty list headerCount stays 0, so headerHorse is never read while null.
+                for (int index = 0; index < headerCount; ++index)
                 {
                     if (index == 0)
-                        this.finishList.segmentScroll.AddSegment("Start to\n" + hrHorse1.interTimes[index].segmentName);
+                        this.finishList.segmentScroll.AddSegment("Start to\n" + headerHorse.interTimes[index].segmentName);
                     else
-                        this.finishList.segmentScroll.AddSegment(hrHorse1.interTimes[index - 1].segmentName + " to\n" + hrHorse1.interTimes[index].segmentName);
-                    for (int index1 = 0; index1 < this.finishList.horses.Count; ++index1)
+                        this.finishList.segmentScroll.AddSegment(headerHorse.interTimes[index - 1].segmentName + " to\n" + headerHorse.interTimes[index].segmentName);
+                    for (int row = 0; row < this.finishList.horses.Count; ++row)
                     {
                         // The row index here comes from list, which works only because finish rows
                         // were added in list order. Horses with no entry for this column, an
                         // invalid entry, or a DNT/DNF state get dashes.
-                        if (list[index1].interTimes.Count > index && list[index1].interTimes[index].isValid && (list[index1].state != HRHorse.HorseState.DNT && list[index1].state != HRHorse.HorseState.DNF))
+                        if (list[row].interTimes.Count > index && list[row].interTimes[index].isValid && (list[row].state != HRHorse.HorseState.DNT && list[row].state != HRHorse.HorseState.DNF))
                         {
-                            IntermediateTime interTime = list[index1].interTimes[index];
-                            this.finishList.horses[index1].AddSegment(string.Empty + interTime.intermediateTime.Minutes.ToString("0") + ":" + interTime.intermediateTime.Seconds.ToString("00") + "." + (object) (interTime.intermediateTime.Milliseconds / 10).ToString("00") + " [" + interTime.rank + "]", "(" + interTime.sectionTime.Minutes.ToString("0") + ":" + interTime.sectionTime.Seconds.ToString("00") + "." + (object) (interTime.sectionTime.Milliseconds / 10).ToString("00") + ")");
+                            IntermediateTime interTime = list[row].interTimes[index];
+                            this.finishList.horses[row].AddSegment(string.Empty + interTime.intermediateTime.Minutes.ToString("0") + ":" + interTime.intermediateTime.Seconds.ToString("00") + "." + (interTime.intermediateTime.Milliseconds / 10).ToString("00") + " [" + interTime.rank + "]", "(" + interTime.sectionTime.Minutes.ToString("0") + ":" + interTime.sectionTime.Seconds.ToString("00") + "." + (interTime.sectionTime.Milliseconds / 10).ToString("00") + ")");
                         }
                         else
-                            this.finishList.horses[index1].AddSegment("---------", "---------");
+                            this.finishList.horses[row].AddSegment("---------", "---------");
                     }
                 }
                 // This scrolls both lists to the top after filling them.
@@ -466,7 +465,7 @@ using UnityEngine.SceneManagement;
                 // Lists refresh at most once per INTERVAL, so 0.2 s means about five times a
                 // second. LAST_UPDATE starts at DateTime.MinValue, so the first frame always
                 // refreshes.
-                if (LAST_UPDATE.AddSeconds((double) this.INTERVAL) < DateTime.Now)
+                if (LAST_UPDATE.AddSeconds(this.INTERVAL) < DateTime.Now)
                 {
                     this.leftArea.SetSize(PlaybackController.currentStats.horsesByRank.Count);
                     this.rightArea.SetSize(PlaybackController.currentStats.horsesByLastSegment.Count);
@@ -479,7 +478,7 @@ using UnityEngine.SceneManagement;
                         silk.gameObject.SetActive(false);
                     for (int index = 0; index < PlaybackController.currentStats.horsesByRank.Count; ++index)
                     {
-                        Debug.LogWarning((object) ("LEFT AREA: " + PlaybackController.currentStats.horsesByRank[index].info.name+" "+PlaybackController.currentStats.horsesByRank[index].state));
+                        Debug.LogWarning("LEFT AREA: " + PlaybackController.currentStats.horsesByRank[index].info.name+" "+PlaybackController.currentStats.horsesByRank[index].state);
                         // A failure for one horse is logged, and the remaining rows still update.
                         try
                         {
@@ -497,7 +496,7 @@ using UnityEngine.SceneManagement;
                                 PlaybackController.currentStats.horsesByRank[index].SILK_BUTTON.SetRank(-1);
                             StandingContainer leftStanding = PlaybackController.currentStats.horsesByRank[index].LEFT_STANDING;
                             leftStanding.gameObject.SetActive(true);
-                            ((RectTransform) leftStanding.transform).anchoredPosition = new Vector2(0.0f, (float) (-15 + index * -25));
+                            ((RectTransform) leftStanding.transform).anchoredPosition = new Vector2(0.0f, -15 + index * -25);
                             if (PlaybackController.loadedRace.didTrack)
                                 leftStanding.position.text = string.Empty + (index + 1) + ".";
                             else
@@ -510,7 +509,7 @@ using UnityEngine.SceneManagement;
                                     case LeftArea.Mode.Speed:
                                         // SoG is in m/s, and the factor of about 3.6 converts it
                                         // to km/h.
-                                        leftStanding.value.text = ((double) leftStanding.referenceHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0") + " km/h";
+                                        leftStanding.value.text = (leftStanding.referenceHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0") + " km/h";
                                         break;
                                     case LeftArea.Mode.ToGo:
                                         leftStanding.value.text = string.Empty + leftStanding.referenceHorse.last_Interval_posData.data.distanceToFinish.ToString("0.0") + " m";
@@ -523,57 +522,57 @@ using UnityEngine.SceneManagement;
                         }
                         catch (Exception ex)
                         {
-                            Debug.LogError((object) (PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString()));
+                            Debug.LogError(PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString());
                         }
                     }
 
                     // Active silks are packed left to right, 40 units apart, and dismissed horses
                     // are appended after them. With 3 active silks the first dismissed one sits at
                     // 120.
-                    int num = 0;
+                    int silkSlot = 0;
                     foreach (Silk silk in this.silkList.silks)
                     {
                         if (silk.gameObject.activeSelf)
                         {
-                            ((RectTransform) silk.transform).anchoredPosition = new Vector2((float) (num * 40), 0.0f);
-                            ++num;
+                            ((RectTransform) silk.transform).anchoredPosition = new Vector2(silkSlot * 40, 0.0f);
+                            ++silkSlot;
                         }
                     }
                     foreach (HRHorse dismissedHorse in PlaybackController.currentStats.dismissedHorses)
                     {
                         dismissedHorse.SILK_BUTTON.gameObject.SetActive(true);
                         dismissedHorse.SILK_BUTTON.SetRank(-1);
-                        ((RectTransform) dismissedHorse.SILK_BUTTON.transform).anchoredPosition = new Vector2((float) (num * 40), 0.0f);
-                        ++num;
+                        ((RectTransform) dismissedHorse.SILK_BUTTON.transform).anchoredPosition = new Vector2(silkSlot * 40, 0.0f);
+                        ++silkSlot;
                     }
 
                     // The label reads "previous point - current point" for the leader of the last
                     // segment. On the first segment it reads "Start - X".
-                    string endText = "Start";
-                    string startText = string.Empty;
+                    string previousPoint = "Start";
+                    string currentPoint = string.Empty;
                     this.rightArea.displaySection.text = string.Empty;
                     if (PlaybackController.currentStats.horsesByLastSegment.Count > 0 && PlaybackController.currentStats.horsesByLastSegment[0].last_interData != null)
                     {
-                        startText = PlaybackController.currentStats.horsesByLastSegment[0].last_interData.segmentName;
+                        currentPoint = PlaybackController.currentStats.horsesByLastSegment[0].last_interData.segmentName;
                         int index = PlaybackController.currentStats.horsesByLastSegment[0].interTimes.IndexOf(PlaybackController.currentStats.horsesByLastSegment[0].last_interData);
                         if (index > 0)
-                            endText = PlaybackController.currentStats.horsesByLastSegment[0].interTimes[index - 1].segmentName;
-                        this.rightArea.displaySection.text = endText + " - " + startText;
+                            previousPoint = PlaybackController.currentStats.horsesByLastSegment[0].interTimes[index - 1].segmentName;
+                        this.rightArea.displaySection.text = previousPoint + " - " + currentPoint;
                     }
                     else
                         this.rightArea.displaySection.text = string.Empty;
                     foreach (StandingContainer standingContainer in this.rightArea.horses)
                         standingContainer.gameObject.SetActive(false);
-                    for (int index1 = 0; index1 < PlaybackController.currentStats.horsesByLastSegment.Count; ++index1)
+                    for (int index = 0; index < PlaybackController.currentStats.horsesByLastSegment.Count; ++index)
                     {
-                        HRHorse hrHorse = PlaybackController.currentStats.horsesByLastSegment[index1];
-                        StandingContainer rightStanding = PlaybackController.currentStats.horsesByLastSegment[index1].RIGHT_STANDING;
+                        HRHorse hrHorse = PlaybackController.currentStats.horsesByLastSegment[index];
+                        StandingContainer rightStanding = PlaybackController.currentStats.horsesByLastSegment[index].RIGHT_STANDING;
                         // Horses without a right-hand standing row are skipped.
-                        if ((UnityEngine.Object) rightStanding != (UnityEngine.Object) null)
+                        if (rightStanding != null)
                         {
                             try
                             {
-                                string str = "-------";
+                                string valueText = "-------";
                                 rightStanding.value.color = Color.grey;
                                 int interIndex = hrHorse.GetInterIndex(new TimeSpan(PlaybackController.ticks));
                                 // A value shows in white only when this horse's current
@@ -591,28 +590,28 @@ using UnityEngine.SceneManagement;
                                                 // Substring(0, 2) of the three-digit milliseconds
                                                 // gives truncated hundredths. For example, 347
                                                 // becomes "34".
-                                                str = string.Empty + intermediateTime.Minutes.ToString("0") + ":" + intermediateTime.Seconds.ToString("00") + "." + intermediateTime.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
+                                                valueText = string.Empty + intermediateTime.Minutes.ToString("0") + ":" + intermediateTime.Seconds.ToString("00") + "." + intermediateTime.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
                                                 break;
                                             case RightArea.Mode.Section:
                                                 TimeSpan sectionTime = hrHorse.interTimes[interIndex].sectionTime;
                                                 // Section mode prints only the Seconds and
                                                 // Milliseconds components, without minutes.
-                                                str = string.Empty + Mathf.Abs(sectionTime.Seconds).ToString() + "." + (object) Mathf.Abs(sectionTime.Milliseconds).ToString("000").Substring(0, 2) + string.Empty;
+                                                valueText = string.Empty + Mathf.Abs(sectionTime.Seconds).ToString() + "." + Mathf.Abs(sectionTime.Milliseconds).ToString("000").Substring(0, 2) + string.Empty;
                                                 break;
                                         }
                                     }
                                 }
-                                rightStanding.value.text = str;
+                                rightStanding.value.text = valueText;
                                 rightStanding.gameObject.SetActive(true);
-                                ((RectTransform) rightStanding.transform).anchoredPosition = new Vector2(0.0f, (float) (-15 + index1 * -25));
+                                ((RectTransform) rightStanding.transform).anchoredPosition = new Vector2(0.0f, -15 + index * -25);
                                 if (PlaybackController.loadedRace.didTrack)
-                                    rightStanding.position.text = string.Empty + (index1 + 1) + ".";
+                                    rightStanding.position.text = string.Empty + (index + 1) + ".";
                                 else
                                     rightStanding.position.text = string.Empty;
                             }
                             catch (Exception ex)
                             {
-                                Debug.LogError((object) (hrHorse.info.name + " " + ex.ToString()));
+                                Debug.LogError(hrHorse.info.name + " " + ex.ToString());
                             }
                         }
                     }
@@ -626,58 +625,58 @@ using UnityEngine.SceneManagement;
                             hrHorse.BUBBLE.lastCaption.text = string.Empty;
                             hrHorse.BUBBLE.lastValue.text = string.Empty;
                             int interIndex = hrHorse.GetInterIndex(new TimeSpan(PlaybackController.ticks));
-                            string str1 = "Start";
-                            string str2 = "Start";
+                            string lastFrom = "Start";
+                            string last2From = "Start";
                             // The empty defaults cover horses with no intermediate yet. The
                             // captions then stay blank and the labels fall back to "Start".
-                            IntermediateTime intermediateTime1 = new IntermediateTime();
-                            IntermediateTime intermediateTime2 = new IntermediateTime();
+                            IntermediateTime lastInter = new IntermediateTime();
+                            IntermediateTime last2Inter = new IntermediateTime();
                             if (interIndex > 0)
-                                intermediateTime2 = hrHorse.interTimes[interIndex - 1];
+                                last2Inter = hrHorse.interTimes[interIndex - 1];
                             if (interIndex >= 0)
-                                intermediateTime1 = hrHorse.interTimes[interIndex];
+                                lastInter = hrHorse.interTimes[interIndex];
                             if (interIndex > 0)
-                                str1 = hrHorse.interTimes[interIndex - 1].segmentName.Replace("m", string.Empty);
+                                lastFrom = hrHorse.interTimes[interIndex - 1].segmentName.Replace("m", string.Empty);
                             if (interIndex > 1)
-                                str2 = hrHorse.interTimes[interIndex - 2].segmentName.Replace("m", string.Empty);
-                            hrHorse.BUBBLE.speedValue.text = ((double) hrHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0");
+                                last2From = hrHorse.interTimes[interIndex - 2].segmentName.Replace("m", string.Empty);
+                            hrHorse.BUBBLE.speedValue.text = (hrHorse.last_Interval_posData.data.SoG * 3.59999990463257).ToString("0.0");
                             // Like the left area, the gap is measured from the current leader.
                             hrHorse.BUBBLE.behindValue.text = Mathf.Abs((float) (PlaybackController.currentStats.horsesByRank[0].last_Interval_posData.data.distanceToFinish - hrHorse.last_Interval_posData.data.distanceToFinish)).ToString("###0.0");
                             TimeSpan timeSpan;
                             if (interIndex >= 0)
                             {
-                                timeSpan = intermediateTime1.sectionTime;
-                                string str3 = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
-                                hrHorse.BUBBLE.lastCaption.text = str1 + " - " + intermediateTime1.segmentName.Replace("m", string.Empty) + ":";
-                                hrHorse.BUBBLE.lastValue.text = str3;
+                                timeSpan = lastInter.sectionTime;
+                                string sectionText = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
+                                hrHorse.BUBBLE.lastCaption.text = lastFrom + " - " + lastInter.segmentName.Replace("m", string.Empty) + ":";
+                                hrHorse.BUBBLE.lastValue.text = sectionText;
                             }
                             if (interIndex > 0)
                             {
-                                timeSpan = intermediateTime2.sectionTime;
-                                string str3 = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
-                                hrHorse.BUBBLE.last2Caption.text = str2 + " - " + intermediateTime2.segmentName.Replace("m", string.Empty) + ":";
-                                hrHorse.BUBBLE.last2Value.text = str3;
+                                timeSpan = last2Inter.sectionTime;
+                                string sectionText = string.Empty + timeSpan.Seconds.ToString("00") + "." + timeSpan.Milliseconds.ToString("000").Substring(0, 2) + string.Empty;
+                                hrHorse.BUBBLE.last2Caption.text = last2From + " - " + last2Inter.segmentName.Replace("m", string.Empty) + ":";
+                                hrHorse.BUBBLE.last2Value.text = sectionText;
                             }
                         }
                         catch (Exception ex)
                         {
-                            Debug.LogError((object) (PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString()));
+                            Debug.LogError(PlaybackController.currentStats.horsesByRank[index].info.name + " " + ex.ToString());
                         }
                     }
                     this.LAST_UPDATE = DateTime.Now;
                 }
                 RaceState raceState = PlaybackController.currentStats.raceState;
-                TimeSpan timeSpan1 = raceState.rnTime;
-                TimeSpan timeSpan2 = PlaybackController.playbackTimeSpan;
+                TimeSpan raceTime = raceState.rnTime;
+                TimeSpan playbackTime = PlaybackController.playbackTimeSpan;
                 // The fraction shown on the clock comes from the milliseconds of playback time
                 // minus race time. Abs keeps negative gaps before the start printable.
-                int num1 = (timeSpan2 - timeSpan1).Milliseconds;
+                int fractionMillis = (playbackTime - raceTime).Milliseconds;
                 // Hundredths appear only in states containing R. Other states show minutes and
                 // seconds only.
                 if (raceState.state.Contains("R"))
-                    this.clock.text = string.Empty + timeSpan1.Minutes.ToString("00") + ":" + Mathf.Abs(timeSpan1.Seconds).ToString("00") + "." + Mathf.Abs(num1).ToString("000").Substring(0, 2);
+                    this.clock.text = string.Empty + raceTime.Minutes.ToString("00") + ":" + Mathf.Abs(raceTime.Seconds).ToString("00") + "." + Mathf.Abs(fractionMillis).ToString("000").Substring(0, 2);
                 else
-                    this.clock.text = string.Empty + timeSpan1.Minutes.ToString("00") + ":" + Mathf.Abs(timeSpan1.Seconds).ToString("00");
+                    this.clock.text = string.Empty + raceTime.Minutes.ToString("00") + ":" + Mathf.Abs(raceTime.Seconds).ToString("00");
                 // This is the inverse of ScrollValueChange and runs every frame, so the two
                 // formulas must stay in step or the slider will fight the playback position.
                 this.scrollBar.value = (float) ((double) PlaybackController.ticks / (PlaybackController.playbackEnd - PlaybackController.playbackBegin).Ticks);
