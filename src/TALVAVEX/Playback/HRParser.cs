@@ -598,12 +598,12 @@ namespace TALVAVEX.Playback
                 // Only the part after 'T' is used: the clock time, then the zone offset split on
                 // '+' or '-'. For example "…T12:30:05+02:00" gives a stamp of 12:30:05 on today's
                 // date and a zone of +2. Minutes of the offset are ignored.
-                string[] atss = st.Split('T')[1].Split(new[] { '+', '-' });
-                DateTime timeStamp = DateTime.Parse(atss[0]);
+                string[] timeParts = st.Split('T')[1].Split(new[] { '+', '-' });
+                DateTime timeStamp = DateTime.Parse(timeParts[0]);
                 // The sign comes only from whether a '+' is present anywhere in the field. Without
                 // one the offset counts as negative.
                 bool neg = !st.Contains("+");
-                int timeZone = Convert.ToInt32(atss[1].Split(':')[0]);
+                int timeZone = Convert.ToInt32(timeParts[1].Split(':')[0]);
                 if (neg)
                     timeZone *= -1;
 
@@ -655,10 +655,10 @@ namespace TALVAVEX.Playback
                             e.plainText = plainText;
                             // The date field is year-month-day. If parsing fails, date keeps its
                             // default instead of failing the whole event.
-                            string[] dts = commands[6].Split('-');
+                            string[] dateParts = commands[6].Split('-');
                             try
                             {
-                                e.date = new DateTime(Convert.ToInt32(dts[0]), Convert.ToInt32(dts[1]), Convert.ToInt32(dts[2]));
+                                e.date = new DateTime(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
 
                             }
                             catch (Exception) { }
