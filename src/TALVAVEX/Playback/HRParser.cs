@@ -668,10 +668,10 @@ namespace TALVAVEX.Playback
                             // VersionInfo.
                             e.raceCount = Convert.ToInt32(commands[8]);
                             e.raceIDs = new List<string>();
-                            string test = string.Empty;
+                            string joinedIds = string.Empty;
                             for (int i = 0; i < e.raceCount; i++)
                             {
-                                test += commands[9 + i] + "/";
+                                joinedIds += commands[9 + i] + "/";
                                 e.raceIDs.Add(commands[9 + i]);
                             }
 
@@ -741,11 +741,11 @@ namespace TALVAVEX.Playback
                             ri.horseCount = Convert.ToInt32(commands[11]);
                             ri.horseIDs = new List<string>();
                             ri.plainText = plainText;
-                            test = string.Empty;
+                            joinedIds = string.Empty;
                             // Horse ids follow from field 12, and their count is horseCount.
                             for (int i = 0; i < ri.horseCount; i++)
                             {
-                                test += commands[12 + i] + "/";
+                                joinedIds += commands[12 + i] + "/";
                                 ri.horseIDs.Add(commands[12 + i]);
                             }
                             return ri;
