@@ -442,8 +442,8 @@ namespace TALVAVEX.Playback
                     // Unity's y-up axes. For example x=12345, y=500, z=-200 gives (123.45, -2.00,
                     // 5.00).
                     l.position = new Vector3(x / 100f, z / 100f, y / 100f);
-                    l.SoG = (float)sog / 100f;
-                    l.CoG = (float)cog;
+                    l.SoG = sog / 100f;
+                    l.CoG = cog;
                     l.raceID = "" + raceID;
                     string stateS;
                     // State codes 0 to 3 map to RUN, DNF, DNS, FIN, and unknown codes count as
@@ -483,8 +483,8 @@ namespace TALVAVEX.Playback
                     {
 
                     }
-                    l.segment = (int)segment;
-                    l.lap = (int)lap;
+                    l.segment = segment;
+                    l.lap = lap;
 
                     string mesage = string.Empty;
                     foreach (byte e in data)
@@ -512,7 +512,7 @@ namespace TALVAVEX.Playback
                     byte section = data.Skip(19).ToArray()[0];
                     byte sectionNameLenght = data.Skip(20).ToArray()[0];
 
-                    string sectionName = Encoding.UTF8.GetString(data.Skip(21).Take((int)sectionNameLenght).ToArray());
+                    string sectionName = Encoding.UTF8.GetString(data.Skip(21).Take(sectionNameLenght).ToArray());
 
                     uint intTime = BitConverter.ToUInt32(data.Skip(21 + sectionNameLenght).Take(4).ToArray(), 0);
                     uint secTime = BitConverter.ToUInt32(data.Skip(25 + sectionNameLenght).Take(4).ToArray(), 0);
@@ -534,8 +534,8 @@ namespace TALVAVEX.Playback
                     it.intermediateTime = new TimeSpan(0, 0, 0, 0, (int)intTime);
                     it.sectionTime = new TimeSpan(0, 0, 0, 0, (int)secTime);
                     it.rank = rank;
-                    it.avgSpeed = (float)avgSpeed / 100f;
-                    it.topSpeed = (float)topSpeed / 100f;
+                    it.avgSpeed = avgSpeed / 100f;
+                    it.topSpeed = topSpeed / 100f;
 
                     return it;
                 }
