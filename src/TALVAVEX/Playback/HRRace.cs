@@ -116,31 +116,31 @@ namespace TALVAVEX.Playback {
         public HRHorse[] HorseSortByRankAtTime(float ticks, ref List<HRHorse> dismissed) {
             List<HRHorse> running = new List<HRHorse>();
 
-            List<HRHorse> dimis = new List<HRHorse>();
+            List<HRHorse> notRunning = new List<HRHorse>();
 
             try {
                 foreach (HRHorse horse in horses) {
                     if (horse.info.state.Contains("DNS")) continue;
-                    if (horse.state != HRHorse.HorseState.ACK) dimis.Add(horse); else running.Add(horse);
+                    if (horse.state != HRHorse.HorseState.ACK) notRunning.Add(horse); else running.Add(horse);
                 }
 
                 // If any horse is DNT, ranks at the given time are not used and running horses
                 // keep draw order.
                 if (didTrack) {
-                    dimis = dimis.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
-                    dismissed = dimis;
+                    notRunning = notRunning.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
+                    dismissed = notRunning;
 
                     // Ticks are cast from float, so large tick counts lose precision before the
                     // lookup.
                     List<HRHorse> nextTime = running.OrderBy(o => o.GetData(new TimeSpan((long)ticks)).data.rank).ToList<HRHorse>();
-                    nextTime.AddRange(dimis);
+                    nextTime.AddRange(notRunning);
 
                     return nextTime.ToArray();
                 } else {
                     List<HRHorse> runSort = running.OrderBy(o => o.info.drawNumber).ToList<HRHorse>(); // Sort as if started
-                    dimis = dimis.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
-                    dismissed = dimis;
-                    runSort.AddRange(dimis); // Append
+                    notRunning = notRunning.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
+                    dismissed = notRunning;
+                    runSort.AddRange(notRunning); // Append
 
                     return runSort.ToArray();
                 }
