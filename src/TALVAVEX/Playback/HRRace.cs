@@ -477,7 +477,7 @@ namespace TALVAVEX.Playback {
 
             if (maxIndex != -1)
             {
-                List<HRHorse> z;
+                List<HRHorse> ordered;
 
 
                 // -1, HRHorse's default, is the unset finalRank marker. Only the first entry is
@@ -485,31 +485,31 @@ namespace TALVAVEX.Playback {
                 if (toSort.Count > 0 && toSort[0].finalRank != -1)
                 {
                     Debug.LogError("OfficialFinishTime: Final Rank of toSort[0] != -1");
-                    z = toSort.OrderBy(o => o.finalRank).ToList<HRHorse>();
+                    ordered = toSort.OrderBy(o => o.finalRank).ToList<HRHorse>();
                 }
                 else
                 {
                     Debug.LogError("RACE SORT: finalRank was NOT set");
-                    z = toSort.OrderBy(o => o.finalTime).ToList<HRHorse>();
+                    ordered = toSort.OrderBy(o => o.finalTime).ToList<HRHorse>();
 
                     // One forward pass of adjacent swaps breaks equal finalTime ties by last split
                     // rank. Three or more tied horses may not end up fully ordered.
-                    for (int i = 0; i < z.Count - 1; i++)
+                    for (int i = 0; i < ordered.Count - 1; i++)
                     {
-                        if (z[i].finalTime == z[i + 1].finalTime)
+                        if (ordered[i].finalTime == ordered[i + 1].finalTime)
                         {
-                            if (z[i].interTimes[z[i].interTimes.Count - 1].rank > z[i + 1].interTimes[z[i + 1].interTimes.Count - 1].rank)
+                            if (ordered[i].interTimes[ordered[i].interTimes.Count - 1].rank > ordered[i + 1].interTimes[ordered[i + 1].interTimes.Count - 1].rank)
                             {
-                                HRHorse swap = z[i];
-                                z.RemoveAt(i);
-                                z.Insert(i + 1, swap);
+                                HRHorse swap = ordered[i];
+                                ordered.RemoveAt(i);
+                                ordered.Insert(i + 1, swap);
                             }
                         }
                     }
                 }
 
-                z.AddRange(DNFS);
-                return z.ToArray();
+                ordered.AddRange(DNFS);
+                return ordered.ToArray();
             }
             else
             {
