@@ -414,11 +414,11 @@ namespace TALVAVEX.Playback {
                             if (!founds)
                             {
                                 Debug.Log("Meta fixing " + horse.info.name + " on " + s);
-                                IntermediateTime ok = new IntermediateTime();
-                                ok.isValid = false;
-                                ok.segmentName = s;
-                                ok.segment = segNum;
-                                horse.interTimes.Insert(j, ok);
+                                IntermediateTime placeholder = new IntermediateTime();
+                                placeholder.isValid = false;
+                                placeholder.segmentName = s;
+                                placeholder.segment = segNum;
+                                horse.interTimes.Insert(j, placeholder);
                             }
                         }
                     }
