@@ -442,8 +442,8 @@ namespace TALVAVEX.Playback
                     // Unity's y-up axes. For example x=12345, y=500, z=-200 gives (123.45, -2.00,
                     // 5.00).
                     l.position = new Vector3(x / 100f, z / 100f, y / 100f);
-                    l.SoG = (float)sog / 100f;
-                    l.CoG = (float)cog;
+                    l.SoG = sog / 100f;
+                    l.CoG = cog;
                     l.raceID = "" + raceID;
                     string stateS;
                     // State codes 0 to 3 map to RUN, DNF, DNS, FIN, and unknown codes count as
@@ -483,8 +483,8 @@ namespace TALVAVEX.Playback
                     {
 
                     }
-                    l.segment = (int)segment;
-                    l.lap = (int)lap;
+                    l.segment = segment;
+                    l.lap = lap;
 
                     string mesage = string.Empty;
                     foreach (byte e in data)
@@ -512,7 +512,7 @@ namespace TALVAVEX.Playback
                     byte section = data.Skip(19).ToArray()[0];
                     byte sectionNameLenght = data.Skip(20).ToArray()[0];
 
-                    string sectionName = Encoding.UTF8.GetString(data.Skip(21).Take((int)sectionNameLenght).ToArray());
+                    string sectionName = Encoding.UTF8.GetString(data.Skip(21).Take(sectionNameLenght).ToArray());
 
                     uint intTime = BitConverter.ToUInt32(data.Skip(21 + sectionNameLenght).Take(4).ToArray(), 0);
                     uint secTime = BitConverter.ToUInt32(data.Skip(25 + sectionNameLenght).Take(4).ToArray(), 0);
@@ -534,8 +534,8 @@ namespace TALVAVEX.Playback
                     it.intermediateTime = new TimeSpan(0, 0, 0, 0, (int)intTime);
                     it.sectionTime = new TimeSpan(0, 0, 0, 0, (int)secTime);
                     it.rank = rank;
-                    it.avgSpeed = (float)avgSpeed / 100f;
-                    it.topSpeed = (float)topSpeed / 100f;
+                    it.avgSpeed = avgSpeed / 100f;
+                    it.topSpeed = topSpeed / 100f;
 
                     return it;
                 }
@@ -598,12 +598,12 @@ namespace TALVAVEX.Playback
                 // Only the part after 'T' is used: the clock time, then the zone offset split on
                 // '+' or '-'. For example "…T12:30:05+02:00" gives a stamp of 12:30:05 on today's
                 // date and a zone of +2. Minutes of the offset are ignored.
-                string[] atss = st.Split('T')[1].Split(new[] { '+', '-' });
-                DateTime timeStamp = DateTime.Parse(atss[0]);
+                string[] timeParts = st.Split('T')[1].Split(new[] { '+', '-' });
+                DateTime timeStamp = DateTime.Parse(timeParts[0]);
                 // The sign comes only from whether a '+' is present anywhere in the field. Without
                 // one the offset counts as negative.
                 bool neg = !st.Contains("+");
-                int timeZone = Convert.ToInt32(atss[1].Split(':')[0]);
+                int timeZone = Convert.ToInt32(timeParts[1].Split(':')[0]);
                 if (neg)
                     timeZone *= -1;
 
@@ -655,10 +655,10 @@ namespace TALVAVEX.Playback
                             e.plainText = plainText;
                             // The date field is year-month-day. If parsing fails, date keeps its
                             // default instead of failing the whole event.
-                            string[] dts = commands[6].Split('-');
+                            string[] dateParts = commands[6].Split('-');
                             try
                             {
-                                e.date = new DateTime(Convert.ToInt32(dts[0]), Convert.ToInt32(dts[1]), Convert.ToInt32(dts[2]));
+                                e.date = new DateTime(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
 
                             }
                             catch (Exception) { }
@@ -668,10 +668,10 @@ namespace TALVAVEX.Playback
                             // VersionInfo.
                             e.raceCount = Convert.ToInt32(commands[8]);
                             e.raceIDs = new List<string>();
-                            string test = string.Empty;
+                            string joinedIds = string.Empty;
                             for (int i = 0; i < e.raceCount; i++)
                             {
-                                test += commands[9 + i] + "/";
+                                joinedIds += commands[9 + i] + "/";
                                 e.raceIDs.Add(commands[9 + i]);
                             }
 
@@ -741,11 +741,11 @@ namespace TALVAVEX.Playback
                             ri.horseCount = Convert.ToInt32(commands[11]);
                             ri.horseIDs = new List<string>();
                             ri.plainText = plainText;
-                            test = string.Empty;
+                            joinedIds = string.Empty;
                             // Horse ids follow from field 12, and their count is horseCount.
                             for (int i = 0; i < ri.horseCount; i++)
                             {
-                                test += commands[12 + i] + "/";
+                                joinedIds += commands[12 + i] + "/";
                                 ri.horseIDs.Add(commands[12 + i]);
                             }
                             return ri;

@@ -116,31 +116,31 @@ namespace TALVAVEX.Playback {
         public HRHorse[] HorseSortByRankAtTime(float ticks, ref List<HRHorse> dismissed) {
             List<HRHorse> running = new List<HRHorse>();
 
-            List<HRHorse> dimis = new List<HRHorse>();
+            List<HRHorse> notRunning = new List<HRHorse>();
 
             try {
                 foreach (HRHorse horse in horses) {
                     if (horse.info.state.Contains("DNS")) continue;
-                    if (horse.state != HRHorse.HorseState.ACK) dimis.Add(horse); else running.Add(horse);
+                    if (horse.state != HRHorse.HorseState.ACK) notRunning.Add(horse); else running.Add(horse);
                 }
 
                 // If any horse is DNT, ranks at the given time are not used and running horses
                 // keep draw order.
                 if (didTrack) {
-                    dimis = dimis.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
-                    dismissed = dimis;
+                    notRunning = notRunning.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
+                    dismissed = notRunning;
 
                     // Ticks are cast from float, so large tick counts lose precision before the
                     // lookup.
                     List<HRHorse> nextTime = running.OrderBy(o => o.GetData(new TimeSpan((long)ticks)).data.rank).ToList<HRHorse>();
-                    nextTime.AddRange(dimis);
+                    nextTime.AddRange(notRunning);
 
                     return nextTime.ToArray();
                 } else {
                     List<HRHorse> runSort = running.OrderBy(o => o.info.drawNumber).ToList<HRHorse>(); // Sort as if started
-                    dimis = dimis.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
-                    dismissed = dimis;
-                    runSort.AddRange(dimis); // Append
+                    notRunning = notRunning.OrderBy(o => o.info.drawNumber).ToList<HRHorse>();
+                    dismissed = notRunning;
+                    runSort.AddRange(notRunning); // Append
 
                     return runSort.ToArray();
                 }
@@ -414,11 +414,11 @@ namespace TALVAVEX.Playback {
                             if (!founds)
                             {
                                 Debug.Log("Meta fixing " + horse.info.name + " on " + s);
-                                IntermediateTime ok = new IntermediateTime();
-                                ok.isValid = false;
-                                ok.segmentName = s;
-                                ok.segment = segNum;
-                                horse.interTimes.Insert(j, ok);
+                                IntermediateTime placeholder = new IntermediateTime();
+                                placeholder.isValid = false;
+                                placeholder.segmentName = s;
+                                placeholder.segment = segNum;
+                                horse.interTimes.Insert(j, placeholder);
                             }
                         }
                     }
@@ -477,7 +477,7 @@ namespace TALVAVEX.Playback {
 
             if (maxIndex != -1)
             {
-                List<HRHorse> z;
+                List<HRHorse> ordered;
 
 
                 // -1, HRHorse's default, is the unset finalRank marker. Only the first entry is
@@ -485,31 +485,31 @@ namespace TALVAVEX.Playback {
                 if (toSort.Count > 0 && toSort[0].finalRank != -1)
                 {
                     Debug.LogError("OfficialFinishTime: Final Rank of toSort[0] != -1");
-                    z = toSort.OrderBy(o => o.finalRank).ToList<HRHorse>();
+                    ordered = toSort.OrderBy(o => o.finalRank).ToList<HRHorse>();
                 }
                 else
                 {
                     Debug.LogError("RACE SORT: finalRank was NOT set");
-                    z = toSort.OrderBy(o => o.finalTime).ToList<HRHorse>();
+                    ordered = toSort.OrderBy(o => o.finalTime).ToList<HRHorse>();
 
                     // One forward pass of adjacent swaps breaks equal finalTime ties by last split
                     // rank. Three or more tied horses may not end up fully ordered.
-                    for (int i = 0; i < z.Count - 1; i++)
+                    for (int i = 0; i < ordered.Count - 1; i++)
                     {
-                        if (z[i].finalTime == z[i + 1].finalTime)
+                        if (ordered[i].finalTime == ordered[i + 1].finalTime)
                         {
-                            if (z[i].interTimes[z[i].interTimes.Count - 1].rank > z[i + 1].interTimes[z[i + 1].interTimes.Count - 1].rank)
+                            if (ordered[i].interTimes[ordered[i].interTimes.Count - 1].rank > ordered[i + 1].interTimes[ordered[i + 1].interTimes.Count - 1].rank)
                             {
-                                HRHorse swap = z[i];
-                                z.RemoveAt(i);
-                                z.Insert(i + 1, swap);
+                                HRHorse swap = ordered[i];
+                                ordered.RemoveAt(i);
+                                ordered.Insert(i + 1, swap);
                             }
                         }
                     }
                 }
 
-                z.AddRange(DNFS);
-                return z.ToArray();
+                ordered.AddRange(DNFS);
+                return ordered.ToArray();
             }
             else
             {
