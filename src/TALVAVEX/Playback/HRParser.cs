@@ -504,7 +504,7 @@ namespace TALVAVEX.Playback
                     // The section name has a variable length. The byte at 20 gives its UTF-8 byte
                     // count, and every later offset is shifted by that count. For example a 5-byte
                     // name puts the intermediate time at 26 and the section time at 30.
-                    uint trackID = BitConverter.ToUInt32(data.Skip(11).Take(4).ToArray(), 0);
+                    uint raceID = BitConverter.ToUInt32(data.Skip(11).Take(4).ToArray(), 0);
                     uint id = BitConverter.ToUInt32(data.Skip(15).Take(4).ToArray(), 0);
 
 
@@ -523,7 +523,7 @@ namespace TALVAVEX.Playback
 
 
                     it.data = dt;
-                    it.raceID = "" + trackID;
+                    it.raceID = "" + raceID;
                     it.id = "" + id;
 
                     it.segment = section;
